@@ -115,11 +115,11 @@ public static class AltarPiecePrefab
             return;
         }
 
-        // The copy is kept inactive under the container so it serves as a template and does not
-        // appear in the world.
+        // The copy sits under the inactive container so it serves as a template and does not
+        // appear in the world, while altars built from it start active.
         AltarPrefab = UnityEngine.Object.Instantiate(prefab, container.transform);
         AltarPrefab.name = PrefabName;
-        AltarPrefab.SetActive(false);
+        AltarPrefab.SetActive(true);
 
         // Ensure piece materials are fixed at runtime
         MaterialHelper.FixPieceMaterials(AltarPrefab);

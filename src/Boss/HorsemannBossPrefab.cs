@@ -497,9 +497,10 @@ namespace TheHeadlessWanderer.Boss
                 shared.m_aiAttackInterval = 1.6f;
                 shared.m_aiAttackMaxAngle = 90.0f;
                 shared.m_aiPrioritized = true;
-                shared.m_damages.m_slash = 115f;
-                shared.m_damages.m_spirit = 40f;
-                shared.m_damages.m_fire = 30f;
+                float damageMultiplier = Configuration.ModConfig.BossDamageMultiplier.Value;
+                shared.m_damages.m_slash = 115f * damageMultiplier;
+                shared.m_damages.m_spirit = 40f * damageMultiplier;
+                shared.m_damages.m_fire = 30f * damageMultiplier;
                 shared.m_damages.m_lightning = 0f;
                 // Lookup by stable hash is tried first. The name search over the status effect
                 // list covers lists where the effect is stored as "Burning" or "SE_Burning". If
@@ -881,6 +882,18 @@ namespace TheHeadlessWanderer.Boss
                     m_amountMin = Configuration.ModConfig.DropRateCandyMin.Value,
                     m_amountMax = Configuration.ModConfig.DropRateCandyMax.Value,
                     m_chance = 1f
+                });
+            }
+
+            GameObject helmetPrefab = ObjectDB.instance?.GetItemPrefab("HelmetHeadlessWanderer");
+            if (helmetPrefab != null)
+            {
+                drops.m_drops.Add(new CharacterDrop.Drop
+                {
+                    m_prefab = helmetPrefab,
+                    m_amountMin = 1,
+                    m_amountMax = 1,
+                    m_chance = Configuration.ModConfig.DropRatePumpkinHelmet.Value
                 });
             }
 

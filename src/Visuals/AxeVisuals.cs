@@ -32,7 +32,7 @@ public static class AxeVisuals
         // in that case.
         if (_axeMaterial != null) return _axeMaterial;
 
-        _axeMaterial = MaterialHelper.CreateCustomMaterial("mat_halsskera", template, isMetal: true);
+        _axeMaterial = MaterialHelper.CreateCustomMaterial("mat_halsskera", template, true);
 
         Texture2D? texture = TextureLoader.LoadTexture("halsskera");
         // Without the texture the axe still gets its gloss and metal values but no emission.
@@ -80,7 +80,7 @@ public static class AxeVisuals
             meshObj.transform.localRotation = Quaternion.Euler(-90f, 180f, 0f);
         }
 
-        Mesh mesh = MeshLoader.LoadObjMesh("halsskera", flipV: true);
+        Mesh mesh = MeshLoader.LoadObjMesh("halsskera");
         MeshFilter filter = meshObj.AddComponent<MeshFilter>();
         filter.sharedMesh = mesh;
 

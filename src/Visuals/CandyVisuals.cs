@@ -23,7 +23,7 @@ public static class CandyVisuals
         // Cached like the axe material; only the first call's template counts.
         if (_candyMaterial != null) return _candyMaterial;
 
-        _candyMaterial = MaterialHelper.CreateCustomMaterial("mat_spooky_candy", template, isMetal: true);
+        _candyMaterial = MaterialHelper.CreateCustomMaterial("mat_spooky_candy", template, true);
 
         Texture2D? texture = TextureLoader.LoadTexture("spooky_candy");
         if (texture != null)
@@ -56,7 +56,7 @@ public static class CandyVisuals
     {
         GameObject container = new GameObject("SpookyCandy_Visual");
 
-        Mesh mesh = MeshLoader.LoadObjMesh("spooky_candy", flipV: true);
+        Mesh mesh = MeshLoader.LoadObjMesh("spooky_candy");
         // The mesh sits on the container itself, so scale applies to it with no offset.
         MeshFilter filter = container.AddComponent<MeshFilter>();
         filter.sharedMesh = mesh;

@@ -86,7 +86,7 @@ namespace TheHeadlessWanderer.Visuals
             UnityEngine.GameObject visualObj = new UnityEngine.GameObject("WandererTrophy_Visual");
 
             // 1. Create Pumpkin head custom mesh
-            UnityEngine.Mesh pumpkinMesh = MeshLoader.LoadObjMesh("pumpkin_trophy", smoothNormals: true);
+            UnityEngine.Mesh pumpkinMesh = MeshLoader.LoadObjMesh("pumpkin_trophy");
             UnityEngine.MeshFilter mf = visualObj.AddComponent<UnityEngine.MeshFilter>();
             mf.sharedMesh = pumpkinMesh;
 

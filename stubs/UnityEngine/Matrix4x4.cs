@@ -1,0 +1,153 @@
+// Stand-in for Unity's Matrix4x4 (UnityEngine): plain replacement written for this mod's tests; not Unity's code.
+// Fields are mRowColumn; the single index is column-major (row + column * 4), as in Unity.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public partial struct Matrix4x4
+    {
+        public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+
+        public static Matrix4x4 zero => new Matrix4x4();
+
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+
+        public float this[int row, int column]
+        {
+            get => this[row + column * 4];
+            set => this[row + column * 4] = value;
+        }
+
+        public float this[int index]
+        {
+            get => index switch
+            {
+                0 => m00, 1 => m10, 2 => m20, 3 => m30, 4 => m01, 5 => m11, 6 => m21, 7 => m31,
+                8 => m02, 9 => m12, 10 => m22, 11 => m32, 12 => m03, 13 => m13, 14 => m23, 15 => m33,
+                _ => throw new IndexOutOfRangeException("Invalid matrix index!"),
+            };
+            set
+            {
+                switch (index)
+                {
+                    case 0: m00 = value; break;
+                    case 1: m10 = value; break;
+                    case 2: m20 = value; break;
+                    case 3: m30 = value; break;
+                    case 4: m01 = value; break;
+                    case 5: m11 = value; break;
+                    case 6: m21 = value; break;
+                    case 7: m31 = value; break;
+                    case 8: m02 = value; break;
+                    case 9: m12 = value; break;
+                    case 10: m22 = value; break;
+                    case 11: m32 = value; break;
+                    case 12: m03 = value; break;
+                    case 13: m13 = value; break;
+                    case 14: m23 = value; break;
+                    case 15: m33 = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+        }
+
+        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            var r = q * Vector3.right;
+            var u = q * Vector3.up;
+            var f = q * Vector3.forward;
+            return new Matrix4x4
+            {
+                m00 = r.x * s.x, m10 = r.y * s.x, m20 = r.z * s.x,
+                m01 = u.x * s.y, m11 = u.y * s.y, m21 = u.z * s.y,
+                m02 = f.x * s.z, m12 = f.y * s.z, m22 = f.z * s.z,
+                m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f,
+            };
+        }
+
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            var m = new Matrix4x4();
+            for (int r = 0; r < 4; r++)
+            {
+                for (int c = 0; c < 4; c++)
+                {
+                    float sum = 0f;
+                    for (int k = 0; k < 4; k++) sum += a[r, k] * b[k, c];
+                    m[r, c] = sum;
+                }
+            }
+            return m;
+        }
+
+        public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
+            m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+            m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+            m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+            m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            var v = this * new Vector4(p.x, p.y, p.z, 1f);
+            float w = v.w == 0f ? 1f : 1f / v.w;
+            return new Vector3(v.x * w, v.y * w, v.z * w);
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
+            m00 * p.x + m01 * p.y + m02 * p.z + m03,
+            m10 * p.x + m11 * p.y + m12 * p.z + m13,
+            m20 * p.x + m21 * p.y + m22 * p.z + m23);
+
+        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
+            m00 * v.x + m01 * v.y + m02 * v.z,
+            m10 * v.x + m11 * v.y + m12 * v.z,
+            m20 * v.x + m21 * v.y + m22 * v.z);
+
+        public Matrix4x4 inverse
+        {
+            get
+            {
+                var a = new double[4, 8];
+                for (int r = 0; r < 4; r++)
+                {
+                    for (int c = 0; c < 4; c++) a[r, c] = this[r, c];
+                    a[r, r + 4] = 1;
+                }
+                for (int c = 0; c < 4; c++)
+                {
+                    int pivot = c;
+                    for (int r = c + 1; r < 4; r++)
+                    {
+                        if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c])) pivot = r;
+                    }
+                    if (Math.Abs(a[pivot, c]) < 1e-12) return zero;
+                    for (int k = 0; k < 8; k++) (a[c, k], a[pivot, k]) = (a[pivot, k], a[c, k]);
+                    double d = a[c, c];
+                    for (int k = 0; k < 8; k++) a[c, k] /= d;
+                    for (int r = 0; r < 4; r++)
+                    {
+                        if (r == c || a[r, c] == 0) continue;
+                        double f = a[r, c];
+                        for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k];
+                    }
+                }
+                var m = new Matrix4x4();
+                for (int r = 0; r < 4; r++)
+                {
+                    for (int c = 0; c < 4; c++) m[r, c] = (float)a[r, c + 4];
+                }
+                return m;
+            }
+        }
+
+        public override string ToString()
+        {
+            var s = "";
+            for (int r = 0; r < 4; r++) s += $"{this[r, 0]:F5}\t{this[r, 1]:F5}\t{this[r, 2]:F5}\t{this[r, 3]:F5}\n";
+            return s;
+        }
+    }
+}

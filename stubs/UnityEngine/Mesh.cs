@@ -1,0 +1,140 @@
+// Stand-in for Unity's Mesh and BoneWeight (UnityEngine): plain replacement written for this mod's tests; not Unity's code.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public partial struct BoneWeight
+    {
+        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
+        public float weight0, weight1, weight2, weight3;
+    }
+
+    public sealed partial class Mesh : Object
+    {
+        Vector3[] verts = Array.Empty<Vector3>();
+        Vector3[] norms = Array.Empty<Vector3>();
+        Vector2[] uvs = Array.Empty<Vector2>();
+        List<int[]> subMeshes = new List<int[]> { Array.Empty<int>() };
+        Matrix4x4[] poses = Array.Empty<Matrix4x4>();
+        BoneWeight[] weights = Array.Empty<BoneWeight>();
+
+        public Bounds bounds { get; set; }
+        public int vertexCount => verts.Length;
+
+        public Vector3[] vertices
+        {
+            get => (Vector3[])verts.Clone();
+            set => verts = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone();
+        }
+
+        public Vector3[] normals
+        {
+            get => (Vector3[])norms.Clone();
+            set => norms = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone();
+        }
+
+        public Vector2[] uv
+        {
+            get => (Vector2[])uvs.Clone();
+            set => uvs = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone();
+        }
+
+        public Matrix4x4[] bindposes
+        {
+            get => (Matrix4x4[])poses.Clone();
+            set => poses = (Matrix4x4[])(value ?? Array.Empty<Matrix4x4>()).Clone();
+        }
+
+        public BoneWeight[] boneWeights
+        {
+            get => (BoneWeight[])weights.Clone();
+            set => weights = (BoneWeight[])(value ?? Array.Empty<BoneWeight>()).Clone();
+        }
+
+        public void SetVertices(List<Vector3> inVertices) => verts = inVertices.ToArray();
+
+        public void SetNormals(List<Vector3> inNormals) => norms = inNormals.ToArray();
+
+        public void SetUVs(int channel, List<Vector2> inUVs)
+        {
+            if (channel == 0) uvs = inUVs.ToArray();
+        }
+
+        public int subMeshCount
+        {
+            get => subMeshes.Count;
+            set
+            {
+                while (subMeshes.Count < value) subMeshes.Add(Array.Empty<int>());
+                if (value >= 0 && subMeshes.Count > value) subMeshes.RemoveRange(value, subMeshes.Count - value);
+            }
+        }
+
+        public int[] triangles
+        {
+            get => subMeshes.SelectMany(s => s).ToArray();
+            set
+            {
+                subMeshes = new List<int[]> { (int[])(value ?? Array.Empty<int>()).Clone() };
+                RecalculateBounds();
+            }
+        }
+
+        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
+
+        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
+
+        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true)
+        {
+            if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException($"Mesh.SetTriangles: submesh {submesh} out of range.");
+            if (triangles.Any(i => i < 0 || i >= verts.Length)) throw new ArgumentException("Mesh.SetTriangles: index out of bounds of the vertices.");
+            subMeshes[submesh] = (int[])triangles.Clone();
+            if (calculateBounds) RecalculateBounds();
+        }
+
+        public void RecalculateBounds()
+        {
+            if (verts.Length == 0)
+            {
+                bounds = default;
+                return;
+            }
+            var b = new Bounds(verts[0], Vector3.zero);
+            foreach (var v in verts) b.Encapsulate(v);
+            bounds = b;
+        }
+
+        public void RecalculateNormals()
+        {
+            var n = new Vector3[verts.Length];
+            foreach (var s in subMeshes)
+            {
+                for (int i = 0; i + 2 < s.Length; i += 3)
+                {
+                    var face = Vector3.Cross(verts[s[i + 1]] - verts[s[i]], verts[s[i + 2]] - verts[s[i]]);
+                    n[s[i]] += face;
+                    n[s[i + 1]] += face;
+                    n[s[i + 2]] += face;
+                }
+            }
+            norms = n.Select(v => v.normalized).ToArray();
+        }
+
+        public void RecalculateTangents()
+        {
+        }
+
+        public void UploadMeshData(bool markNoLongerReadable)
+        {
+        }
+
+        internal Mesh Copy() => new Mesh
+        {
+            name = name, verts = verts, norms = norms, uvs = uvs, subMeshes = subMeshes.ToList(), poses = poses, weights = weights,
+            bounds = bounds,
+        };
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx;
+using BepInEx.Bootstrap;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TheHeadlessWanderer.Tests;
+
+/// <summary>
+/// The host's part for one test: a fresh game folder, the built plug-in loaded through the
+/// loader stand-in, main-menu frames until its sounds load, then the game's world.
+/// </summary>
+public sealed class GameHost : IDisposable
+{
+    public const string ConfigName = "com.garvania.theheadlesswanderer.cfg";
+
+    public readonly string Root;
+
+    public GameHost()
+    {
+        World.Reset();
+        Root = Path.Combine(Path.GetTempPath(), "hw-tests", Guid.NewGuid().ToString("N"));
+        Chainloader.Initialize(Root);
+        Directory.CreateDirectory(PluginDir);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "TheHeadlessWanderer.dll"), Path.Combine(PluginDir, "TheHeadlessWanderer.dll"));
+    }
+
+    public string PluginDir => Path.Combine(Paths.PluginPath, "TheHeadlessWanderer");
+    public string ConfigFile => Path.Combine(Paths.ConfigPath, ConfigName);
+    public string Log => File.ReadAllText(Path.Combine(Paths.BepInExRootPath, "LogOutput.log"));
+
+    /// <summary>Starts a host with the given config lines written beforehand.</summary>
+    public static GameHost Started(string config = null, string language = null)
+    {
+        var host = new GameHost();
+        if (config != null) host.WriteConfig(config);
+        return host.Start(language);
+    }
+
+    public void WriteConfig(string text) => File.WriteAllText(ConfigFile, text);
+
+    public GameHost Start(string language = null, bool world = true)
+    {
+        if (language != null) PlayerPrefs.SetString("language", language);
+        Chainloader.Start();
+        for (int i = 0; i < 600 && Resources.FindObjectsOfTypeAll<AudioClip>().Length < 5; i++) Engine.RunFrame();
+        if (world)
+        {
+            World.CreatePrefabs();
+            World.Start();
+            Frames(1);
+        }
+        return this;
+    }
+
+    public void Frames(int count, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < count; i++) Engine.RunFrame(deltaTime);
+    }
+
+    public static GameObject Prefab(string name) => ZNetScene.instance.GetPrefab(name);
+
+    public static ItemDrop.ItemData.SharedData Shared(string itemName) =>
+        ObjectDB.instance.GetItemPrefab(itemName).GetComponent<ItemDrop>().m_itemData.m_shared;
+
+    public static string Localize(string text) => global::Localization.instance.Localize(text);
+
+    public static int SoundsPlayed(string clipName) => Engine.PlayedSounds.Count(s => s.clip != null && s.clip.name == clipName);
+
+    public void Dispose()
+    {
+        foreach (BaseUnityPlugin plugin in Chainloader.Plugins.ToList())
+        {
+            if (plugin != null) UnityEngine.Object.DestroyImmediate(plugin.gameObject);
+        }
+        World.Reset();
+        try { Directory.Delete(Root, true); } catch (IOException) { }
+    }
+}

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
 using BepInEx;
 using BepInEx.Bootstrap;
 using UnityEngine;
@@ -26,7 +29,24 @@ public sealed class GameHost : IDisposable
         Root = Path.Combine(Path.GetTempPath(), "hw-tests", Guid.NewGuid().ToString("N"));
         Chainloader.Initialize(Root);
         Directory.CreateDirectory(PluginDir);
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "TheHeadlessWanderer.dll"), Path.Combine(PluginDir, "TheHeadlessWanderer.dll"));
+        CopyAsDistinctModule(Path.Combine(AppContext.BaseDirectory, "TheHeadlessWanderer.dll"), Path.Combine(PluginDir, "TheHeadlessWanderer.dll"));
+    }
+
+    /// <summary>
+    /// Every test loads its own copy of the plug-in into one process. Harmony finds a patch method
+    /// again by its module's id, so each copy gets an id of its own.
+    /// </summary>
+    private static void CopyAsDistinctModule(string source, string target)
+    {
+        byte[] image = File.ReadAllBytes(source);
+        using (var pe = new PEReader(new MemoryStream(image)))
+        {
+            MetadataReader reader = pe.GetMetadataReader();
+            int guidHeap = pe.PEHeaders.MetadataStartOffset + reader.GetHeapMetadataOffset(HeapIndex.Guid);
+            int mvidIndex = MetadataTokens.GetHeapOffset(reader.GetModuleDefinition().Mvid);
+            Guid.NewGuid().ToByteArray().CopyTo(image, guidHeap + (mvidIndex - 1) * 16);
+        }
+        File.WriteAllBytes(target, image);
     }
 
     public string PluginDir => Path.Combine(Paths.PluginPath, "TheHeadlessWanderer");

@@ -1,5 +1,5 @@
-// Stand-in for Unity's coroutine types (UnityEngine): Coroutine, YieldInstruction, WaitForSeconds, AsyncOperation,
-// CustomYieldInstruction; plain replacement written for this mod's tests; not Unity's code.
+// Stand-in for Unity's coroutine types (UnityEngine): Coroutine, YieldInstruction, WaitForSeconds, AsyncOperation;
+// plain replacement written for this mod's tests; not Unity's code.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -23,17 +23,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1f : 0f;
-    }
-
-    public abstract partial class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-
-        public void Reset()
-        {
-        }
     }
 
     public sealed partial class Coroutine : YieldInstruction

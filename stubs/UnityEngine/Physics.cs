@@ -42,10 +42,4 @@ namespace UnityEngine
         [field: SerializeField] public float radius { get; set; } = 0.5f;
         [field: SerializeField] public float height { get; set; } = 2f;
     }
-
-    public partial class SphereCollider : Collider
-    {
-        [field: SerializeField] public Vector3 center { get; set; }
-        [field: SerializeField] public float radius { get; set; } = 0.5f;
-    }
 }

@@ -139,14 +139,5 @@ namespace UnityEngine
             assets.FirstOrDefault(a => !a.destroyed && Matches(a, name)) as T;
 
         public T[] LoadAllAssets<T>() where T : Object => assets.Where(a => !a.destroyed).OfType<T>().ToArray();
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects)
-            {
-                foreach (var a in assets) Engine.DestroyNow(a);
-            }
-            Engine.DestroyNow(this);
-        }
     }
 }

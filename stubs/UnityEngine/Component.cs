@@ -18,7 +18,6 @@ namespace UnityEngine
             set => owner.tag = value;
         }
 
-        public bool CompareTag(string tag) => owner.tag == tag;
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();

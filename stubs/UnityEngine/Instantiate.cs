@@ -38,12 +38,10 @@ namespace UnityEngine
             }
             else if (parent is null || worldPositionStays)
             {
-                var scale = src.lossyScale;
-                t.SetParentRaw(parent);
-                t.position = src.position;
-                t.rotation = src.rotation;
-                var ps = parent is null ? Vector3.one : parent.lossyScale;
-                t.localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                t.localPosition = src.position;
+                t.localRotation = src.rotation;
+                t.localScale = src.lossyScale;
+                t.SetParent(parent, true);
             }
             else
             {
@@ -52,8 +50,6 @@ namespace UnityEngine
             Engine.SyncTree(clone);
             return map[original];
         }
-
-        static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         static GameObject Build(GameObject src, Dictionary<Object, Object> map)
         {

@@ -8,8 +8,8 @@ namespace UnityEngine
     [Serializable]
     public partial struct BoneWeight
     {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
+        public int boneIndex0, boneIndex1;
+        public float weight0, weight1;
     }
 
     public sealed partial class Mesh : Object
@@ -22,7 +22,6 @@ namespace UnityEngine
         BoneWeight[] weights = Array.Empty<BoneWeight>();
 
         public Bounds bounds { get; set; }
-        public int vertexCount => verts.Length;
 
         public Vector3[] vertices
         {

@@ -120,7 +120,6 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public string[] shaderKeywords
         {
@@ -175,15 +174,6 @@ namespace UnityEngine
             {
                 return false;
             }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (width == 0 || height == 0) return default;
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            int i = ((height - 1 - y) * width + x) * 4;
-            return new Color(pixels[i] / 255f, pixels[i + 1] / 255f, pixels[i + 2] / 255f, pixels[i + 3] / 255f);
         }
     }
 

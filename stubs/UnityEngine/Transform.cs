@@ -34,12 +34,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => m_LocalRotation.eulerAngles;
-            set => m_LocalRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 position
         {
             get => parentTransform is null ? m_LocalPosition : parentTransform.localToWorldMatrix.MultiplyPoint3x4(m_LocalPosition);
@@ -50,12 +44,6 @@ namespace UnityEngine
         {
             get => parentTransform is null ? m_LocalRotation : parentTransform.rotation * m_LocalRotation;
             set => m_LocalRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
         }
 
         public Vector3 lossyScale
@@ -80,13 +68,7 @@ namespace UnityEngine
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
-
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root
         {
@@ -98,16 +80,10 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public IEnumerator GetEnumerator()
         {
             for (int i = 0; i < children.Count; i++) yield return children[i];
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {

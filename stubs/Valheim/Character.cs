@@ -76,9 +76,7 @@ public class Character : MonoBehaviour
 
     public float GetHealth() => m_currentHealth;
 
-    public void SetHealth(float health) => m_currentHealth = health;
 
-    public float GetMaxHealth() => m_health;
 
     public bool IsStaggering() => Time.time < m_staggerEnd;
 
@@ -86,7 +84,6 @@ public class Character : MonoBehaviour
 
     public Vector3 GetVelocity() => m_body != null ? m_body.velocity : Vector3.zero;
 
-    public SEMan GetSEMan() => m_seman;
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
     {

@@ -31,7 +31,6 @@ public class EffectList
         public bool m_enabled = true;
         public int m_variant = -1;
         public bool m_attach;
-        public bool m_follow;
     }
 }
 

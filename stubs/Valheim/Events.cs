@@ -24,7 +24,6 @@ public class RandEventSystem : MonoBehaviour
         m_activeEvent = ev;
     }
 
-    public RandomEvent GetActiveEvent() => m_activeEvent;
 }
 
 [Serializable]
@@ -133,5 +132,4 @@ public class EnvMan : MonoBehaviour
 
     public static bool IsNight() => instance != null && (instance.m_dayFraction < 0.25f || instance.m_dayFraction > 0.75f);
 
-    public static bool IsDay() => !IsNight();
 }

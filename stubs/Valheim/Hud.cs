@@ -66,7 +66,6 @@ public class Localization
         foreach (KeyValuePair<string, string> word in words) AddWord(word.Key, word.Value);
     }
 
-    public string GetSelectedLanguage() => m_language;
 
     public void AddWord(string key, string value) => m_words[key] = value;
 

@@ -31,8 +31,6 @@ public class ItemDrop : MonoBehaviour
         public enum AiTarget { Enemy, FriendHurt, Friend }
 
         public int m_stack = 1;
-        public float m_durability = 100f;
-        public int m_quality = 1;
         public bool m_equipped;
         public SharedData m_shared = new SharedData();
         [NonSerialized] public GameObject m_dropPrefab;

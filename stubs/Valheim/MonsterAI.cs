@@ -44,8 +44,6 @@ public class CharacterDrop : MonoBehaviour
         public int m_amountMin = 1;
         public int m_amountMax = 1;
         public float m_chance = 1f;
-        public bool m_onePerPlayer;
-        public bool m_levelMultiplier = true;
     }
 
     public void OnDeath()

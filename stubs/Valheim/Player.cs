@@ -143,9 +143,7 @@ public class SEMan
         }
     }
 
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 
-    public bool HaveStatusEffect(string name) => m_statusEffects.Exists(se => se.name == name || se.m_name == name);
 
     public void ModifySpeed(float baseSpeed, ref float speed, Vector3 dir)
     {
@@ -204,7 +202,6 @@ public class StatusEffect : ScriptableObject
 
     public bool IsDone() => m_ttl > 0f && m_time > m_ttl;
 
-    public float GetRemaningTime() => m_ttl - m_time;
 }
 
 public class Inventory
@@ -276,7 +273,6 @@ public class Inventory
         return count;
     }
 
-    public bool HaveItem(string name) => CountItems(name) > 0;
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
 }

@@ -45,21 +45,14 @@ namespace UnityEngine
 
         float Get(int id) => parameters.TryGetValue(id, out var v) ? v : 0f;
 
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => parameters[id] = value;
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => Get(id);
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetInteger(int id, int value) => parameters[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => (int)Get(id);
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => parameters[id] = value ? 1f : 0f;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Get(id) != 0f;
-        public void SetTrigger(string name) => SetBool(name, true);
         public void SetTrigger(int id) => SetBool(id, true);
-        public void ResetTrigger(string name) => SetBool(name, false);
         public void ResetTrigger(int id) => SetBool(id, false);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => states[layer < 0 ? 0 : layer] = stateName;

@@ -30,9 +30,6 @@ namespace UnityEngine
 
     public partial class AudioSource : Behaviour
     {
-        bool playing;
-        float startTime;
-
         [field: SerializeField] public AudioClip clip { get; set; }
         [field: SerializeField] public float volume { get; set; } = 1f;
         [field: SerializeField] public float pitch { get; set; } = 1f;
@@ -41,11 +38,6 @@ namespace UnityEngine
         [field: SerializeField] public float spatialBlend { get; set; }
         [field: SerializeField] public AudioRolloffMode rolloffMode { get; set; }
         [field: SerializeField] public float dopplerLevel { get; set; } = 1f;
-        [field: SerializeField] public bool loop { get; set; }
-        [field: SerializeField] public bool playOnAwake { get; set; } = true;
-
-        public bool isPlaying =>
-            playing && clip is not null && isActiveAndEnabled && (loop || Time.time - startTime < clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
 
         bool CanPlay(AudioClip c)
         {
@@ -60,22 +52,13 @@ namespace UnityEngine
 
         public void Play()
         {
-            if (!CanPlay(clip)) return;
-            playing = true;
-            startTime = Time.time;
-            Record(clip, volume);
+            if (CanPlay(clip)) Record(clip, volume);
         }
-
-        public void Stop() => playing = false;
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (CanPlay(clip)) Record(clip, volume * volumeScale);
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {

@@ -74,15 +74,9 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, new DownloadHandlerAudioClip(uri, audioType));
     }
 
-    public partial class DownloadHandler : IDisposable
+    public abstract partial class DownloadHandler : IDisposable
     {
-        public byte[] data { get; protected set; }
-
-        internal virtual string Receive(string path, byte[] bytes)
-        {
-            data = bytes;
-            return null;
-        }
+        internal abstract string Receive(string path, byte[] bytes);
 
         public void Dispose()
         {
@@ -109,31 +103,21 @@ namespace UnityEngine.Networking
 
         internal override string Receive(string path, byte[] bytes)
         {
-            data = bytes;
             try
             {
                 long frames;
                 int channels, rate;
-                var buffer = new float[8192];
                 if (type == AudioType.OGGVORBIS)
                 {
                     using var reader = new VorbisReader(new MemoryStream(bytes), true);
-                    channels = reader.Channels;
-                    rate = reader.SampleRate;
-                    long total = 0;
-                    int n;
-                    while ((n = reader.ReadSamples(buffer, 0, buffer.Length)) > 0) total += n;
-                    frames = total / Math.Max(1, channels);
+                    (channels, rate) = (reader.Channels, reader.SampleRate);
+                    frames = CountFrames(reader.ReadSamples, channels);
                 }
                 else if (type == AudioType.MPEG)
                 {
                     using var mp3 = new MpegFile(new MemoryStream(bytes));
-                    channels = mp3.Channels;
-                    rate = mp3.SampleRate;
-                    long total = 0;
-                    int n;
-                    while ((n = mp3.ReadSamples(buffer, 0, buffer.Length)) > 0) total += n;
-                    frames = total / Math.Max(1, channels);
+                    (channels, rate) = (mp3.Channels, mp3.SampleRate);
+                    frames = CountFrames(mp3.ReadSamples, channels);
                 }
                 else
                 {
@@ -147,6 +131,15 @@ namespace UnityEngine.Networking
             {
                 return "Audio data could not be decoded: " + e.Message;
             }
+        }
+
+        static long CountFrames(Func<float[], int, int, int> readSamples, int channels)
+        {
+            var buffer = new float[8192];
+            long total = 0;
+            int n;
+            while ((n = readSamples(buffer, 0, buffer.Length)) > 0) total += n;
+            return total / Math.Max(1, channels);
         }
     }
 }

@@ -290,7 +290,6 @@ public static class World
         GameObject sfx = NewPrefab(name, true);
         AudioClip clip = AudioClip.Create(name, 4410, 1, 44100, false);
         AudioSource source = sfx.AddComponent<AudioSource>();
-        source.playOnAwake = false;
         source.clip = clip;
         sfx.AddComponent<ZSFX>().m_audioClips = new[] { clip };
         sfx.AddComponent<TimedDestruction>().m_timeout = 2f;

@@ -29,18 +29,6 @@ namespace UnityEngine
             set => verts = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone();
         }
 
-        public Vector3[] normals
-        {
-            get => (Vector3[])norms.Clone();
-            set => norms = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone();
-        }
-
-        public Vector2[] uv
-        {
-            get => (Vector2[])uvs.Clone();
-            set => uvs = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone();
-        }
-
         public Matrix4x4[] bindposes
         {
             get => (Matrix4x4[])poses.Clone();

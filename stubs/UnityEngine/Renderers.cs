@@ -95,24 +95,7 @@ namespace UnityEngine
 
     public partial class MeshFilter : Component
     {
-        Mesh instance;
-
         [field: SerializeField] public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh is not null && !sharedMesh.destroyed && !ReferenceEquals(sharedMesh, instance))
-                {
-                    instance = sharedMesh.Copy();
-                    instance.name = sharedMesh.name + " Instance";
-                    sharedMesh = instance;
-                }
-                return sharedMesh;
-            }
-            set => sharedMesh = value;
-        }
     }
 
     public partial class Light : Behaviour
@@ -130,15 +113,8 @@ namespace UnityEngine
 
     public partial class ParticleSystem : Component
     {
-        bool stopped;
-
-        public bool isPlaying => !stopped && gameObject.activeInHierarchy;
-
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            stopped = true;
-            if (!withChildren) return;
-            foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.stopped = true;
         }
     }
 }

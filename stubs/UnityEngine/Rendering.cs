@@ -86,12 +86,6 @@ namespace UnityEngine
             set => queue = value;
         }
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => shader is not null && shader.properties.Contains(nameID);
 
@@ -103,12 +97,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => Get<Color>(nameID);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => values[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get<float>(nameID);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => values[nameID] = value;
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
@@ -120,16 +108,6 @@ namespace UnityEngine
         }
 
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-
-        public string[] shaderKeywords
-        {
-            get => keywords.ToArray();
-            set
-            {
-                keywords.Clear();
-                keywords.AddRange(value ?? Array.Empty<string>());
-            }
-        }
     }
 
     public partial class Texture : Object
@@ -145,10 +123,6 @@ namespace UnityEngine
         [SerializeField] private byte[] pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
         {
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Time, Input, KeyCode, PlayerPrefs, Application, SystemInfo, Debug and LayerMask (UnityEngine):
+// Stand-in for Unity's Time, Input, KeyCode, PlayerPrefs, Application, SystemInfo and LayerMask (UnityEngine):
 // plain replacement written for this mod's tests; not Unity's code.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -35,14 +35,10 @@ namespace UnityEngine
 
     public static partial class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) => values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => values[key] = value;
         public static void DeleteAll() => values.Clear();
     }
 
@@ -54,13 +50,6 @@ namespace UnityEngine
     public static partial class SystemInfo
     {
         public static GraphicsDeviceType graphicsDeviceType => Engine.NoGraphics ? GraphicsDeviceType.Null : GraphicsDeviceType.OpenGLCore;
-    }
-
-    public static partial class Debug
-    {
-        public static void Log(object message) => System.Console.WriteLine(message);
-        public static void LogWarning(object message) => System.Console.Error.WriteLine("Warning: " + message);
-        public static void LogError(object message) => System.Console.Error.WriteLine("Error: " + message);
     }
 
     public partial struct LayerMask
@@ -88,8 +77,6 @@ namespace UnityEngine
             names[30] = "character_ghost";
             names[31] = "character_noenv";
         }
-
-        public int value;
 
         public static int NameToLayer(string layerName) => layerName == null ? -1 : System.Array.IndexOf(names, layerName);
     }

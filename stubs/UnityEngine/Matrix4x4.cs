@@ -52,7 +52,6 @@ namespace UnityEngine
             }
         }
 
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             var r = q * Vector3.right;

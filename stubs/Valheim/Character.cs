@@ -76,14 +76,11 @@ public class Character : MonoBehaviour
 
     public float GetHealth() => m_currentHealth;
 
-
-
     public bool IsStaggering() => Time.time < m_staggerEnd;
 
     public bool IsOnGround() => m_onGround;
 
     public Vector3 GetVelocity() => m_body != null ? m_body.velocity : Vector3.zero;
-
 
     public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
     {
@@ -213,14 +210,7 @@ public class Humanoid : Character
     public void SetupVisEquipment(VisEquipment visEq, bool isRagdoll)
     {
         if (visEq == null) return;
-        visEq.SetRightItem(PrefabName(m_rightItem));
-        visEq.SetLeftItem(PrefabName(m_leftItem));
         visEq.SetHelmetItem(PrefabName(m_helmetItem));
-        visEq.SetChestItem(PrefabName(m_chestItem));
-        visEq.SetLegItem(PrefabName(m_legItem));
-        visEq.SetShoulderItem(PrefabName(m_shoulderItem));
-        visEq.SetUtilityItem(PrefabName(m_utilityItem));
-        visEq.SetTrinketItem(PrefabName(m_trinketItem));
         if (this is Player player)
         {
             visEq.SetHairItem(player.m_hairItem);

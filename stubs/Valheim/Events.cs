@@ -10,8 +10,6 @@ public class RandEventSystem : MonoBehaviour
 
     public List<RandomEvent> m_events = new List<RandomEvent>();
 
-    [NonSerialized] private RandomEvent m_activeEvent;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
     {
@@ -21,7 +19,6 @@ public class RandEventSystem : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetActiveEvent(RandomEvent ev, bool end = false)
     {
-        m_activeEvent = ev;
     }
 
 }

@@ -40,7 +40,6 @@ public class Localization
     private static readonly Regex WordPattern = new Regex(@"\$([A-Za-z0-9_]+)");
 
     private readonly Dictionary<string, string> m_words = new Dictionary<string, string>();
-    private string m_language = "English";
 
     public static Localization instance
     {
@@ -60,12 +59,10 @@ public class Localization
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetupLanguage(string language)
     {
-        m_language = language;
         m_words.Clear();
         if (!GameWords.TryGetValue(language, out Dictionary<string, string> words)) words = GameWords["English"];
         foreach (KeyValuePair<string, string> word in words) AddWord(word.Key, word.Value);
     }
-
 
     public void AddWord(string key, string value) => m_words[key] = value;
 
@@ -91,9 +88,7 @@ public class MessageHud : MonoBehaviour
 
     public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null)
     {
-        string shown = Localization.instance.Localize(text);
-        if (amount > 1) shown += " x" + amount;
-        m_shown.Add((type, shown));
+        m_shown.Add((type, Localization.instance.Localize(text)));
     }
 }
 

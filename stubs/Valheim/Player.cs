@@ -143,8 +143,6 @@ public class SEMan
         }
     }
 
-
-
     public void ModifySpeed(float baseSpeed, ref float speed, Vector3 dir)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifySpeed(baseSpeed, ref speed, m_character, dir);
@@ -201,7 +199,6 @@ public class StatusEffect : ScriptableObject
     }
 
     public bool IsDone() => m_ttl > 0f && m_time > m_ttl;
-
 }
 
 public class Inventory
@@ -236,31 +233,12 @@ public class Inventory
         return last;
     }
 
-    public bool AddItem(ItemDrop.ItemData item)
-    {
-        if (item == null) return false;
-        m_inventory.Add(item);
-        return true;
-    }
-
     public bool RemoveItem(ItemDrop.ItemData item, int amount)
     {
         if (item == null || !m_inventory.Contains(item)) return false;
         item.m_stack -= amount;
         if (item.m_stack <= 0) m_inventory.Remove(item);
         return true;
-    }
-
-    public void RemoveItem(string name, int amount)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory.ToArray())
-        {
-            if (amount <= 0) return;
-            if (item.m_shared.m_name != name) continue;
-            int removed = Math.Min(item.m_stack, amount);
-            RemoveItem(item, removed);
-            amount -= removed;
-        }
     }
 
     public int CountItems(string name)
@@ -272,7 +250,6 @@ public class Inventory
         }
         return count;
     }
-
 
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
 }

@@ -13,25 +13,11 @@ public class VisEquipment : MonoBehaviour
     [NonSerialized] public int m_currentBeardItemHash;
     [NonSerialized] public GameObject m_helmetItemInstance;
 
-    private string m_rightItem = "";
-    private string m_leftItem = "";
     private string m_helmetItem = "";
-    private string m_chestItem = "";
-    private string m_legItem = "";
-    private string m_shoulderItem = "";
-    private string m_utilityItem = "";
-    private string m_trinketItem = "";
     private string m_hairItem = "";
     private string m_beardItem = "";
 
-    public void SetRightItem(string name) => m_rightItem = name ?? "";
-    public void SetLeftItem(string name) => m_leftItem = name ?? "";
     public void SetHelmetItem(string name) => m_helmetItem = name ?? "";
-    public void SetChestItem(string name) => m_chestItem = name ?? "";
-    public void SetLegItem(string name) => m_legItem = name ?? "";
-    public void SetShoulderItem(string name) => m_shoulderItem = name ?? "";
-    public void SetUtilityItem(string name) => m_utilityItem = name ?? "";
-    public void SetTrinketItem(string name) => m_trinketItem = name ?? "";
     public void SetHairItem(string name) => m_hairItem = name ?? "";
     public void SetBeardItem(string name) => m_beardItem = name ?? "";
 

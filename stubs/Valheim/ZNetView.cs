@@ -30,8 +30,6 @@ public class ZDO
 
     private long m_owner;
     private readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
-    private readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
-    private readonly Dictionary<string, string> m_strings = new Dictionary<string, string>();
 
     public ZDO(long owner)
     {
@@ -40,13 +38,9 @@ public class ZDO
 
     public void Set(string name, bool value) => m_ints[name] = value ? 1 : 0;
     public void Set(string name, int value) => m_ints[name] = value;
-    public void Set(string name, float value) => m_floats[name] = value;
-    public void Set(string name, string value) => m_strings[name] = value;
 
     public bool GetBool(string name, bool defaultValue = false) => GetInt(name, defaultValue ? 1 : 0) != 0;
     public int GetInt(string name, int defaultValue = 0) => m_ints.TryGetValue(name, out int value) ? value : defaultValue;
-    public float GetFloat(string name, float defaultValue = 0f) => m_floats.TryGetValue(name, out float value) ? value : defaultValue;
-    public string GetString(string name, string defaultValue = "") => m_strings.TryGetValue(name, out string value) ? value : defaultValue;
 
     public bool IsOwner() => m_owner == LocalSessionID;
     public void SetOwner(long uid) => m_owner = uid;

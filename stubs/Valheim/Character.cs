@@ -52,7 +52,7 @@ public class Character : MonoBehaviour
         hit.m_damage = damage;
         float total = hit.GetTotalDamage();
         m_currentHealth -= total;
-        m_hitEffects?.Create(hit.m_point == Vector3.zero ? transform.position : hit.m_point, Quaternion.identity, transform);
+        m_hitEffects?.Create(hit.m_point == Vector3.zero ? transform.position : hit.m_point, Quaternion.identity);
         m_staggerAccumulated += total;
         if (m_staggerDamage > 0f && m_staggerAccumulated >= m_staggerDamage)
         {
@@ -150,7 +150,7 @@ public class Humanoid : Character
         Attack attack = weapon?.m_shared == null ? null : secondaryAttack ? weapon.m_shared.m_secondaryAttack : weapon.m_shared.m_attack;
         if (attack == null) return false;
         m_attackEnd = Time.time + 1f;
-        attack.m_triggerEffect?.Create(transform.position, transform.rotation, transform);
+        attack.m_triggerEffect?.Create(transform.position, transform.rotation);
         return true;
     }
 

@@ -1,6 +1,5 @@
 // Stands in for the game's EffectList and Attack (Valheim): written for this project from the mod's calls, not the game's code.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
@@ -8,20 +7,14 @@ public class EffectList
 {
     public EffectData[] m_effectPrefabs = new EffectData[0];
 
-    public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1)
+    public void Create(Vector3 basePos, Quaternion baseRot)
     {
-        var created = new List<GameObject>();
-        if (m_effectPrefabs == null) return created.ToArray();
+        if (m_effectPrefabs == null) return;
         foreach (EffectData effect in m_effectPrefabs)
         {
             if (effect == null || !effect.m_enabled || effect.m_prefab == null) continue;
-            if (variant >= 0 && effect.m_variant >= 0 && effect.m_variant != variant) continue;
-            GameObject instance = UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot);
-            if (effect.m_attach && baseParent != null) instance.transform.SetParent(baseParent, true);
-            if (scale != 1f) instance.transform.localScale *= scale;
-            created.Add(instance);
+            UnityEngine.Object.Instantiate(effect.m_prefab, basePos, baseRot);
         }
-        return created.ToArray();
     }
 
     [Serializable]
@@ -29,8 +22,6 @@ public class EffectList
     {
         public GameObject m_prefab;
         public bool m_enabled = true;
-        public int m_variant = -1;
-        public bool m_attach;
     }
 }
 

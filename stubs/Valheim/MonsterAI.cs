@@ -19,7 +19,7 @@ public class BaseAI : MonoBehaviour
     {
         if (alert == m_alerted) return;
         m_alerted = alert;
-        if (alert) m_alertedEffects?.Create(transform.position, Quaternion.identity, transform);
+        if (alert) m_alertedEffects?.Create(transform.position, Quaternion.identity);
     }
 }
 

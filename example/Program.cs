@@ -21,7 +21,6 @@ for (int frame = 0; frame < 600 && Resources.FindObjectsOfTypeAll<AudioClip>().L
     Engine.RunFrame();
 }
 
-World.CreatePrefabs();
 World.Start();
 for (int frame = 0; frame < 60; frame++)
 {

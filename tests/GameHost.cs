@@ -70,7 +70,6 @@ public sealed class GameHost : IDisposable
         for (int i = 0; i < 600 && Resources.FindObjectsOfTypeAll<AudioClip>().Length < 5; i++) Engine.RunFrame();
         if (world)
         {
-            World.CreatePrefabs();
             World.Start();
             Frames(1);
         }

@@ -5,7 +5,7 @@ using ItemType = ItemDrop.ItemData.ItemType;
 
 public static class World
 {
-    public static GameObject PrefabRoot;
+    private static GameObject PrefabRoot;
 
     private static readonly string[] ShaderProperties =
     {
@@ -20,7 +20,7 @@ public static class World
     private static Texture2D s_iconTexture;
     private static long s_lastRemoteOwner = 1000;
 
-    public static void CreatePrefabs()
+    private static void CreatePrefabs()
     {
         if (PrefabRoot != null) return;
         Items.Clear();
@@ -218,12 +218,6 @@ public static class World
         Localization.ResetInstance();
         ZDO.LocalSessionID = 1;
         s_lastRemoteOwner = 1000;
-        PrefabRoot = null;
-        Items.Clear();
-        NetPrefabs.Clear();
-        StatusEffects.Clear();
-        s_box = null;
-        s_iconTexture = null;
         Engine.Reset();
     }
 

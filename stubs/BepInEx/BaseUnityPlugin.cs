@@ -1,4 +1,4 @@
-// Stand-in for BepInEx's BaseUnityPlugin, BepInPlugin attribute and PluginInfo: plain replacement written for this mod's host; not BepInEx's code.
+// Stand-in for BepInEx's BaseUnityPlugin and BepInPlugin attribute: plain replacement written for this mod's host; not BepInEx's code.
 using System;
 using System.IO;
 using System.Reflection;
@@ -23,13 +23,6 @@ namespace BepInEx
         public Version Version { get; }
     }
 
-    public sealed class PluginInfo
-    {
-        public BepInPlugin Metadata { get; internal set; }
-        public string Location { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-    }
-
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
         protected BaseUnityPlugin()
@@ -40,12 +33,10 @@ namespace BepInEx
             {
                 throw new InvalidOperationException("Chainloader.Initialize must run before a plugin is created");
             }
-            Info = new PluginInfo { Metadata = metadata, Location = GetType().Assembly.Location, Instance = this };
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), metadata);
         }
 
-        public PluginInfo Info { get; }
         public ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
     }

@@ -5,7 +5,6 @@ namespace BepInEx
 {
     public static class Paths
     {
-        public static string GameRootPath { get; private set; }
         public static string BepInExRootPath { get; private set; }
         public static string ConfigPath { get; private set; }
         public static string CachePath { get; private set; }
@@ -13,8 +12,7 @@ namespace BepInEx
 
         internal static void SetPaths(string gameRootPath)
         {
-            GameRootPath = Path.GetFullPath(gameRootPath);
-            BepInExRootPath = Path.Combine(GameRootPath, "BepInEx");
+            BepInExRootPath = Path.Combine(Path.GetFullPath(gameRootPath), "BepInEx");
             ConfigPath = Path.Combine(BepInExRootPath, "config");
             CachePath = Path.Combine(BepInExRootPath, "cache");
             PluginPath = Path.Combine(BepInExRootPath, "plugins");

@@ -23,12 +23,6 @@ namespace ServerSync
 
         public ConfigEntry<T> SourceConfig { get; }
         public override ConfigEntryBase BaseConfig => SourceConfig;
-
-        public T Value
-        {
-            get => SourceConfig.Value;
-            set => SourceConfig.Value = value;
-        }
     }
 
     public sealed class ConfigSync
@@ -50,7 +44,6 @@ namespace ServerSync
         public string MinimumRequiredVersion { get; set; }
         public bool ModRequired { get; set; }
 
-        public IReadOnlyList<OwnConfigEntryBase> Entries => _entries;
         public IReadOnlyList<ConfigEntryBase> SynchronizedEntries => _entries.Where(e => e.SynchronizedConfig).Select(e => e.BaseConfig).ToList();
         public OwnConfigEntryBase LockingEntry { get; private set; }
 

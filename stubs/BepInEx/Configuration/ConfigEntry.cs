@@ -1,7 +1,6 @@
 // Stand-in for BepInEx's ConfigDefinition, ConfigDescription, ConfigEntryBase and ConfigEntry<T> (BepInEx.Configuration): plain replacement written for this mod's host; not BepInEx's code.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace BepInEx.Configuration
 {
@@ -48,14 +47,9 @@ namespace BepInEx.Configuration
         public ConfigDescription Description { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
 
         public string GetSerializedValue() => ValueConverter.Serialize(BoxedValue, SettingType);
-
-        public void SetSerializedValue(string value)
-        {
-            BoxedValue = ValueConverter.TryDeserialize(value, SettingType, out object parsed) ? parsed : DefaultValue;
-        }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -85,11 +79,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue
-        {
-            get => _value;
-            set => Value = value is T typed ? typed : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
-        }
+        public override object BoxedValue => _value;
 
         internal void SetLoadedValue(string serialized)
         {

@@ -13,7 +13,6 @@ namespace BepInEx.Configuration
         private readonly List<KeyValuePair<ConfigDefinition, string>> _orphans = new List<KeyValuePair<ConfigDefinition, string>>();
         private readonly BepInPlugin _owner;
         private bool _loaded;
-        private bool _reloading;
 
         public ConfigFile(string configPath, BepInPlugin ownerMetadata = null)
         {
@@ -22,12 +21,6 @@ namespace BepInEx.Configuration
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
-        public IReadOnlyList<ConfigEntryBase> Entries => _entries;
-
-        public ConfigEntryBase this[string section, string key] =>
-            _entries.FirstOrDefault(e => e.Definition.Equals(new ConfigDefinition(section, key)))
-            ?? throw new KeyNotFoundException(section + "." + key);
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -51,41 +44,25 @@ namespace BepInEx.Configuration
                 _orphans.RemoveAt(orphan);
             }
             _entries.Add(entry);
-            if (SaveOnConfigSet)
-            {
-                Save();
-            }
+            Save();
             return entry;
         }
 
-        public void Reload()
+        private void EnsureLoaded()
         {
+            if (_loaded)
+            {
+                return;
+            }
             _loaded = true;
-            _orphans.Clear();
             if (!File.Exists(ConfigFilePath))
             {
                 return;
             }
-            _reloading = true;
-            try
+            foreach (KeyValuePair<ConfigDefinition, string> pair in ReadFile(ConfigFilePath))
             {
-                foreach (KeyValuePair<ConfigDefinition, string> pair in ReadFile(ConfigFilePath))
-                {
-                    ConfigEntryBase entry = _entries.FirstOrDefault(e => e.Definition.Equals(pair.Key));
-                    if (entry != null)
-                    {
-                        entry.SetSerializedValue(pair.Value);
-                    }
-                    else
-                    {
-                        _orphans.RemoveAll(o => o.Key.Equals(pair.Key));
-                        _orphans.Add(pair);
-                    }
-                }
-            }
-            finally
-            {
-                _reloading = false;
+                _orphans.RemoveAll(o => o.Key.Equals(pair.Key));
+                _orphans.Add(pair);
             }
         }
 
@@ -132,21 +109,7 @@ namespace BepInEx.Configuration
             File.WriteAllText(ConfigFilePath, text.ToString());
         }
 
-        internal void OnEntryChanged(ConfigEntryBase entry)
-        {
-            if (SaveOnConfigSet && !_reloading)
-            {
-                Save();
-            }
-        }
-
-        private void EnsureLoaded()
-        {
-            if (!_loaded)
-            {
-                Reload();
-            }
-        }
+        internal void OnEntryChanged(ConfigEntryBase entry) => Save();
 
         private static IEnumerable<KeyValuePair<ConfigDefinition, string>> ReadFile(string path)
         {

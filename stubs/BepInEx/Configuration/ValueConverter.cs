@@ -7,8 +7,7 @@ namespace BepInEx.Configuration
     internal static class ValueConverter
     {
         public static bool IsSupported(Type type) =>
-            type.IsEnum || type == typeof(string) || type == typeof(bool) || type == typeof(int) || type == typeof(long)
-            || type == typeof(float) || type == typeof(double);
+            type.IsEnum || type == typeof(string) || type == typeof(bool) || type == typeof(int) || type == typeof(float);
 
         public static string Serialize(object value, Type type)
         {
@@ -16,8 +15,6 @@ namespace BepInEx.Configuration
             {
                 case null: return "";
                 case bool b: return b ? "true" : "false";
-                case float f: return f.ToString(CultureInfo.InvariantCulture);
-                case double d: return d.ToString(CultureInfo.InvariantCulture);
                 case IFormattable formattable when !type.IsEnum: return formattable.ToString(null, CultureInfo.InvariantCulture);
                 default: return value.ToString();
             }
@@ -42,19 +39,9 @@ namespace BepInEx.Configuration
                 value = i;
                 return true;
             }
-            if (type == typeof(long) && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out long l))
-            {
-                value = l;
-                return true;
-            }
             if (type == typeof(float) && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
             {
                 value = f;
-                return true;
-            }
-            if (type == typeof(double) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
-            {
-                value = d;
                 return true;
             }
             if (type.IsEnum && Enum.TryParse(type, text, true, out object e)

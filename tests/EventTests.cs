@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
 
@@ -9,9 +7,6 @@ namespace TheHeadlessWanderer.Tests;
 
 public class EventTests
 {
-    private static ConfigEntry<T> Setting<T>(string section, string key, T value) =>
-        Chainloader.Plugins.Last().Config.Bind(section, key, value, "");
-
     [Fact]
     public void RaidIsRegisteredOnceAndUpdatedBySecondRegistration()
     {
@@ -21,7 +16,7 @@ public class EventTests
         Assert.Equal((200f, true, "Misty"), (raid.m_duration, raid.m_nearBaseOnly, raid.m_forceEnvironment));
         Assert.Same(GameHost.Prefab("HeadlessWanderer"), raid.m_spawn.Single().m_prefab);
 
-        Setting("2 - Raid Event", "RaidDurationSeconds", 0f).Value = 90f;
+        GameHost.SetSetting("2 - Raid Event", "RaidDurationSeconds", 90f);
         RandEventSystem.instance.Awake();
         Assert.Same(raid, RandEventSystem.instance.m_events.Single(e => e.m_name == "TheHeadlessWandererRaid"));
         Assert.Equal(90f, raid.m_duration);
@@ -57,8 +52,8 @@ public class EventTests
         Assert.False(wild.m_spawnAtNight);
         Assert.Equal((30f, 120f), (wild.m_spawnChance, wild.m_spawnInterval));
 
-        Setting("6 - Wild Roaming", "WildSpawnRequireFog", false).Value = true;
-        Setting("6 - Wild Roaming", "WildSpawnRequireNight", false).Value = true;
+        GameHost.SetSetting("6 - Wild Roaming", "WildSpawnRequireFog", true);
+        GameHost.SetSetting("6 - Wild Roaming", "WildSpawnRequireNight", true);
         SpawnSystem.m_instances[0].Awake();
         Assert.Same(wild, spawners.Single(s => s.m_name == "HeadlessWanderer_Wild"));
         Assert.Equal(new[] { "Misty", "Fog" }, wild.m_requiredEnvironments);

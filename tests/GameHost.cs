@@ -83,6 +83,10 @@ public sealed class GameHost : IDisposable
 
     public static GameObject Prefab(string name) => ZNetScene.instance.GetPrefab(name);
 
+    /// <summary>Changes a setting of the running plug-in, as a config manager would.</summary>
+    public static void SetSetting<T>(string section, string key, T value) =>
+        Chainloader.Plugins.Last().Config.Bind(section, key, value, "").Value = value;
+
     public static ItemDrop.ItemData.SharedData Shared(string itemName) =>
         ObjectDB.instance.GetItemPrefab(itemName).GetComponent<ItemDrop>().m_itemData.m_shared;
 

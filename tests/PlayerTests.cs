@@ -1,5 +1,4 @@
 using System.Linq;
-using BepInEx.Bootstrap;
 using UnityEngine;
 using Xunit;
 
@@ -23,9 +22,6 @@ public class PlayerTests
     }
 
     private static bool TransmogFlag(Player player) => player.m_nview.GetZDO().GetBool("HW_PumpkinTransmog", false);
-
-    private static void SetLocal<T>(string key, T value) =>
-        Chainloader.Plugins.Last().Config.Bind("4 - Transmog", key, value, "").Value = value;
 
     [Fact]
     public void ToggleKeyFlipsThePumpkinTransmogForTheLocalPlayer()
@@ -101,7 +97,7 @@ public class PlayerTests
         Player player = Player.m_localPlayer;
         Wear(player, "HelmetIron");
 
-        SetLocal("TransmogAlwaysActive", true);
+        GameHost.SetSetting("4 - Transmog", "TransmogAlwaysActive", true);
 
         Assert.Equal(Pumpkin, player.m_visEquipment.m_currentHelmetItemHash);
         Assert.True(TransmogFlag(player));
@@ -117,8 +113,8 @@ public class PlayerTests
         Assert.Equal((Pumpkin, 0, 0), (vis.m_currentHelmetItemHash, vis.m_currentHairItemHash, vis.m_currentBeardItemHash));
         GameObject before = vis.m_helmetItemInstance;
 
-        SetLocal("PumpkinHelmetYOffset", 0.1f);
-        SetLocal("PumpkinHelmetZOffset", 0.02f);
+        GameHost.SetSetting("4 - Transmog", "PumpkinHelmetYOffset", 0.1f);
+        GameHost.SetSetting("4 - Transmog", "PumpkinHelmetZOffset", 0.02f);
         host.Frames(1);
 
         Transform template = ObjectDB.instance.GetItemPrefab("HelmetHeadlessWanderer").transform.Find("attach_skin/PumpkinHelmet_Visual");

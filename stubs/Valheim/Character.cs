@@ -161,36 +161,14 @@ public class Humanoid : Character
         {
             case ItemDrop.ItemData.ItemType.OneHandedWeapon:
             case ItemDrop.ItemData.ItemType.Tool:
-            case ItemDrop.ItemData.ItemType.Torch:
                 Equip(ref m_rightItem, item);
                 break;
             case ItemDrop.ItemData.ItemType.TwoHandedWeapon:
-            case ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft:
-            case ItemDrop.ItemData.ItemType.Attach_Atgeir:
                 Equip(ref m_leftItem, null);
                 Equip(ref m_rightItem, item);
                 break;
-            case ItemDrop.ItemData.ItemType.Bow:
-            case ItemDrop.ItemData.ItemType.Shield:
-                Equip(ref m_leftItem, item);
-                break;
             case ItemDrop.ItemData.ItemType.Helmet:
                 Equip(ref m_helmetItem, item);
-                break;
-            case ItemDrop.ItemData.ItemType.Chest:
-                Equip(ref m_chestItem, item);
-                break;
-            case ItemDrop.ItemData.ItemType.Legs:
-                Equip(ref m_legItem, item);
-                break;
-            case ItemDrop.ItemData.ItemType.Shoulder:
-                Equip(ref m_shoulderItem, item);
-                break;
-            case ItemDrop.ItemData.ItemType.Utility:
-                Equip(ref m_utilityItem, item);
-                break;
-            case ItemDrop.ItemData.ItemType.Trinket:
-                Equip(ref m_trinketItem, item);
                 break;
             default:
                 return false;

@@ -49,7 +49,7 @@ public class EventTests
         SpawnSystem.SpawnData wild = spawners.Single(s => s.m_name == "HeadlessWanderer_Wild");
         Assert.Same(GameHost.Prefab("HeadlessWanderer"), wild.m_prefab);
         Assert.Empty(wild.m_requiredEnvironments);
-        Assert.False(wild.m_spawnAtNight);
+        Assert.Equal((true, true), (wild.m_spawnAtDay, wild.m_spawnAtNight));
         Assert.Equal((30f, 120f), (wild.m_spawnChance, wild.m_spawnInterval));
 
         GameHost.SetSetting("6 - Wild Roaming", "WildSpawnRequireFog", true);
@@ -57,6 +57,6 @@ public class EventTests
         SpawnSystem.m_instances[0].Awake();
         Assert.Same(wild, spawners.Single(s => s.m_name == "HeadlessWanderer_Wild"));
         Assert.Equal(new[] { "Misty", "Fog" }, wild.m_requiredEnvironments);
-        Assert.True(wild.m_spawnAtNight);
+        Assert.Equal((false, true), (wild.m_spawnAtDay, wild.m_spawnAtNight));
     }
 }

@@ -51,15 +51,14 @@ namespace TheHeadlessWanderer.Spawns
                 existing.m_biome = biomeMask;
                 existing.m_spawnInterval = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnInterval.Value;
                 existing.m_spawnChance = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnChance.Value;
-                existing.m_spawnAtNight = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value;
+                existing.m_spawnAtDay = !TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value;
                 // A new list is built each time so entries never share one list instance.
                 existing.m_requiredEnvironments = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value ? 
                     new List<string> { "Misty", "Fog" } : new List<string>();
             }
             else
             {
-                // m_spawnAtDay is false, so with WildSpawnRequireNight off the boss may spawn
-                // neither at day nor at night.
+                // Always spawns at night; by day too when WildSpawnRequireNight is off.
                 SpawnSystem.SpawnData spawnData = new SpawnSystem.SpawnData
                 {
                     m_name = SpawnerName,
@@ -75,8 +74,8 @@ namespace TheHeadlessWanderer.Spawns
                     m_spawnRadiusMax = 80f,
                     m_groupSizeMin = 1,
                     m_groupSizeMax = 1,
-                    m_spawnAtDay = false,
-                    m_spawnAtNight = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value,
+                    m_spawnAtDay = !TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value,
+                    m_spawnAtNight = true,
                     m_huntPlayer = true,
                     m_canSpawnCloseToPlayer = false,
                     m_insidePlayerBase = false,
@@ -93,7 +92,7 @@ namespace TheHeadlessWanderer.Spawns
                         new List<string> { "Misty", "Fog" } : new List<string>()
                 };
                 spawners.Add(spawnData);
-                Plugin.LogInfo($"Successfully registered wild roaming spawner for HeadlessWanderer (biomes: {biomeMask}, nightOnly: {spawnData.m_spawnAtNight}, fogOnly: {TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value})");
+                Plugin.LogInfo($"Successfully registered wild roaming spawner for HeadlessWanderer (biomes: {biomeMask}, nightOnly: {!spawnData.m_spawnAtDay}, fogOnly: {TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value})");
             }
         }
 

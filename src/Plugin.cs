@@ -58,11 +58,13 @@ public class Plugin : BaseUnityPlugin
                 {
                     File.Move(oldConfigPath1, newConfigPath);
                     LogInfo("Migrated config " + oldConfigPath1 + " to " + PluginGuid + ".cfg");
+                    Config.Reload();
                 }
                 else if (File.Exists(oldConfigPath2))
                 {
                     File.Move(oldConfigPath2, newConfigPath);
                     LogInfo("Migrated config " + oldConfigPath2 + " to " + PluginGuid + ".cfg");
+                    Config.Reload();
                 }
             }
         }

@@ -50,6 +50,9 @@ namespace BepInEx.Configuration
         public abstract object BoxedValue { get; }
 
         public string GetSerializedValue() => ValueConverter.Serialize(BoxedValue, SettingType);
+
+        /// <summary>Takes a value read from the file, as if set in code; an unreadable one is ignored.</summary>
+        public abstract void SetSerializedValue(string value);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -80,6 +83,14 @@ namespace BepInEx.Configuration
         }
 
         public override object BoxedValue => _value;
+
+        public override void SetSerializedValue(string value)
+        {
+            if (ValueConverter.TryDeserialize(value, typeof(T), out object parsed))
+            {
+                Value = (T)parsed;
+            }
+        }
 
         internal void SetLoadedValue(string serialized)
         {

@@ -12,12 +12,15 @@ namespace BepInEx.Configuration
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
         private readonly List<KeyValuePair<ConfigDefinition, string>> _orphans = new List<KeyValuePair<ConfigDefinition, string>>();
         private readonly BepInPlugin _owner;
-        private bool _loaded;
 
         public ConfigFile(string configPath, BepInPlugin ownerMetadata = null)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             _owner = ownerMetadata;
+            if (File.Exists(ConfigFilePath))
+            {
+                Reload();
+            }
         }
 
         public string ConfigFilePath { get; }
@@ -29,7 +32,6 @@ namespace BepInEx.Configuration
                 throw new ArgumentException("Config type not supported: " + typeof(T).FullName);
             }
             var definition = new ConfigDefinition(section, key);
-            EnsureLoaded();
             ConfigEntryBase existing = _entries.FirstOrDefault(e => e.Definition.Equals(definition));
             if (existing != null)
             {
@@ -48,21 +50,19 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        private void EnsureLoaded()
+        /// <summary>Reads the file again: bound entries take the values found there, other keys are kept as orphans.</summary>
+        public void Reload()
         {
-            if (_loaded)
-            {
-                return;
-            }
-            _loaded = true;
-            if (!File.Exists(ConfigFilePath))
-            {
-                return;
-            }
-            foreach (KeyValuePair<ConfigDefinition, string> pair in ReadFile(ConfigFilePath))
+            List<KeyValuePair<ConfigDefinition, string>> pairs = ReadFile(ConfigFilePath).ToList();
+            _orphans.Clear();
+            foreach (KeyValuePair<ConfigDefinition, string> pair in pairs.Where(p => !_entries.Any(e => e.Definition.Equals(p.Key))))
             {
                 _orphans.RemoveAll(o => o.Key.Equals(pair.Key));
                 _orphans.Add(pair);
+            }
+            foreach (KeyValuePair<ConfigDefinition, string> pair in pairs)
+            {
+                _entries.FirstOrDefault(e => e.Definition.Equals(pair.Key))?.SetSerializedValue(pair.Value);
             }
         }
 

@@ -26,6 +26,7 @@ public class ItemTests
         Assert.Equal(new Vector3(0f, -0.2f, -0.045f), visual.localPosition);
         Assert.Equal("pumpkin_trophy", visual.GetComponent<MeshFilter>().sharedMesh.name);
         Assert.Equal(7f, visual.Find("PumpkinCandleLight").GetComponent<Light>().range);
+        Assert.Equal("pumpkin_helmet_glow", TheHeadlessWanderer.Visuals.PumpkinVisuals.GetPumpkinMaterial().GetTexture("_EmissionMap")?.name);
         Assert.DoesNotContain(helmet.transform.Find("attach_skin").GetComponentsInChildren<SkinnedMeshRenderer>(true), r => r.enabled);
         Assert.NotNull(helmet.GetComponent<Rigidbody>());
         Assert.NotNull(helmet.GetComponent<Floating>());

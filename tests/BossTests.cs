@@ -145,6 +145,24 @@ public class BossTests
     }
 
     [Fact]
+    public void ASecondWorldKeepsTheAltarSugarRushAndTheBossSoundsWithOneLaugh()
+    {
+        using var host = GameHost.Started();
+        World.Spawn("HeadlessWanderer", Vector3.zero);
+        host.Frames(2);
+
+        World.Start();
+        host.Frames(1);
+        Assert.NotNull(World.Spawn("AltarHeadlessWanderer", new Vector3(5f, 0f, 0f)));
+        Assert.NotNull(ObjectDB.instance.GetStatusEffect("SE_SugarRush".GetStableHashCode()));
+        GameObject boss = World.Spawn("HeadlessWanderer", Vector3.zero);
+        host.Frames(25, 1f);
+        Assert.Single(boss.GetComponent<MonsterAI>().m_idleSound.m_effectPrefabs, e => e.m_prefab.name == "sfx_wanderer_laugh");
+        Hit(boss.GetComponent<Humanoid>(), 100f);
+        Assert.Equal(1, PlayedBy("Ghost_Damage", "sfx_wanderer_damage(Clone)"));
+    }
+
+    [Fact]
     public void DeadBossDropsByItsListWithChancesAtOneAndZero()
     {
         using (var host = GameHost.Started("[5 - Drops]\nDropRateAxe = 1\nDropRatePumpkinHelmet = 1\nDropRateSpectralSoul = 1\nDropRateCandyMin = 2\nDropRateCandyMax = 4\n"))

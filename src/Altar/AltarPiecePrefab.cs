@@ -80,10 +80,11 @@ public static class AltarPiecePrefab
         if (!ModConfig.EnableAltar.Value)
             return;
 
-        // A later call only re-adds the piece to the Hammer, which covers an ObjectDB that was
-        // rebuilt with a fresh piece table.
+        // A later call only re-adds the piece to ZNetScene and the Hammer, which covers a
+        // ZNetScene or ObjectDB that was rebuilt for another world.
         if (AltarPrefab != null)
         {
+            EnsureRegisteredInZNetScene(netScene, AltarPrefab);
             EnsureRegisteredInHammer(objDb, AltarPrefab);
             return;
         }
@@ -168,15 +169,7 @@ public static class AltarPiecePrefab
         if (AltarPrefab.GetComponent<HeadlessWandererAltar>() == null)
             AltarPrefab.AddComponent<HeadlessWandererAltar>();
 
-        // Added to the list and the lookup together, so a prefab already in the list is assumed to
-        // be indexed too.
-        if (!netScene.m_prefabs.Contains(AltarPrefab))
-        {
-            netScene.m_prefabs.Add(AltarPrefab);
-            int hash = StringExtensionMethods.GetStableHashCode(AltarPrefab.name);
-            netScene.m_namedPrefabs[hash] = AltarPrefab;
-        }
-
+        EnsureRegisteredInZNetScene(netScene, AltarPrefab);
         EnsureRegisteredInHammer(objDb, AltarPrefab);
         Plugin.LogInfo("Successfully registered piece 'AltarHeadlessWanderer' into ZNetScene and Hammer.");
     }
@@ -239,6 +232,20 @@ public static class AltarPiecePrefab
                     m_recover = true
                 });
             }
+        }
+    }
+
+    /* ── ZNetScene Registration ── */
+
+    private static void EnsureRegisteredInZNetScene(ZNetScene netScene, GameObject piecePrefab)
+    {
+        // Added to the list and the lookup together, so a prefab already in the list is assumed to
+        // be indexed too.
+        if (!netScene.m_prefabs.Contains(piecePrefab))
+        {
+            netScene.m_prefabs.Add(piecePrefab);
+            int hash = StringExtensionMethods.GetStableHashCode(piecePrefab.name);
+            netScene.m_namedPrefabs[hash] = piecePrefab;
         }
     }
 

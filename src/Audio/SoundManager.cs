@@ -238,7 +238,7 @@ public static class SoundManager
 
         if (netScene == null) return;
         if (container == null)
-            container = netScene.gameObject;
+            container = Patches.GamePatches.GetPrefabContainer();
 
         Humanoid humanoid = boss.GetComponent<Humanoid>();
         MonsterAI monster = boss.GetComponent<MonsterAI>();
@@ -333,13 +333,15 @@ public static class SoundManager
     }
 
     /// <summary>
-    /// Appends our SFX prefab to an existing EffectList.
+    /// Appends our SFX prefab to an existing EffectList, unless a sound of that name is already in it.
     /// </summary>
     public static EffectList AddSFXToEffectList(EffectList original, GameObject customSfx)
     {
         List<EffectList.EffectData> dataList = new();
         if (original != null && original.m_effectPrefabs != null)
         {
+            if (Array.Exists(original.m_effectPrefabs, e => e.m_prefab != null && e.m_prefab.name == customSfx.name))
+                return original;
             dataList.AddRange(original.m_effectPrefabs);
         }
         dataList.Add(new EffectList.EffectData { m_prefab = customSfx, m_enabled = true });

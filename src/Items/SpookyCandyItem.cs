@@ -24,6 +24,8 @@ namespace TheHeadlessWanderer.Items
             // Reuses the existing clone instead of instantiating a duplicate with the same name.
             if (ItemPrefab != null)
             {
+                if (!db.m_StatusEffects.Contains(SugarRushEffect))
+                    db.m_StatusEffects.Add(SugarRushEffect);
                 if (!db.m_items.Contains(ItemPrefab))
                 {
                     db.m_items.Add(ItemPrefab);
@@ -53,8 +55,7 @@ namespace TheHeadlessWanderer.Items
                 SugarRushEffect.m_tooltip = "$se_sugar_rush_tooltip";
                 SugarRushEffect.m_icon = Visuals.TextureLoader.LoadSprite("icon_spooky_candy");
                 SugarRushEffect.m_ttl = 900f; // 15 minutes
-                // This branch only runs the first time, so a later, different ObjectDB never gets
-                // the effect added from here.
+                // Later ObjectDBs get the effect in the early branch above.
                 db.m_StatusEffects.Add(SugarRushEffect);
             }
 

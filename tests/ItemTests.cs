@@ -113,8 +113,10 @@ public class ItemTests
 
         Player player = Player.m_localPlayer;
         player.m_helmetItem = new ItemDrop.ItemData { m_shared = GameHost.Shared("HelmetHeadlessWanderer") };
+        player.m_chestItem = new ItemDrop.ItemData { m_shared = new ItemDrop.ItemData.SharedData { m_name = "$item_unknown" } };
         player.SetupVisEquipment(player.m_visEquipment, false);
         Assert.Same(ObjectDB.instance.GetItemPrefab("HelmetHeadlessWanderer"), player.m_helmetItem.m_dropPrefab);
+        Assert.Null(player.m_chestItem.m_dropPrefab);
         Assert.Equal("HelmetHeadlessWanderer".GetStableHashCode(), player.m_visEquipment.m_currentHelmetItemHash);
     }
 }

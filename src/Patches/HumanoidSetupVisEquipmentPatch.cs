@@ -8,8 +8,8 @@ using TheHeadlessWanderer.Visuals;
 namespace TheHeadlessWanderer.Patches
 {
     /// <summary>
-    /// Runs before the game builds the visible equipment, so every equipped slot has a drop prefab
-    /// when the visuals are set up.
+    /// Runs before the game builds the visible equipment, so every equipped slot whose item is
+    /// registered has a drop prefab when the visuals are set up.
     /// </summary>
     [HarmonyPatch(typeof(Humanoid), "SetupVisEquipment")]
     [UsedImplicitly]
@@ -36,15 +36,18 @@ namespace TheHeadlessWanderer.Patches
             // Items that already have a drop prefab are left untouched; only a null prefab is
             // filled in.
             if (item == null || item.m_dropPrefab != null) return;
+            // Only the mod's cleaver falls back to the axe prefabs below; any other item keeps no
+            // prefab when its shared data matches no registered item.
+            bool isWandererAxe = item.m_shared != null && item.m_shared.m_name == "$item_axe_horsemann";
 
             if (ObjectDB.instance != null)
             {
                 if (item.m_shared != null)
                     item.m_dropPrefab = ObjectDB.instance.GetItemPrefab(item.m_shared);
 
-                // When the shared data matches no registered item, the slot falls back to the boss
-                // cleaver, so any equipment lacking a drop object ends up with an axe prefab.
-                if (item.m_dropPrefab == null)
+                // When the cleaver's shared data matches no registered item, it falls back to the
+                // boss cleaver.
+                if (item.m_dropPrefab == null && isWandererAxe)
                     item.m_dropPrefab = HorsemannBossPrefab.BossWeaponPrefab ??
                                         HorsemannAxeItem.ItemPrefab ??
                                         ObjectDB.instance.GetItemPrefab("AxeHeadlessWanderer") ??
@@ -54,7 +57,7 @@ namespace TheHeadlessWanderer.Patches
 
             // Second chance through ZNetScene covers the case where ObjectDB is not ready yet or
             // returned nothing.
-            if (item.m_dropPrefab == null && ZNetScene.instance != null)
+            if (item.m_dropPrefab == null && isWandererAxe && ZNetScene.instance != null)
             {
                 item.m_dropPrefab = HorsemannBossPrefab.BossWeaponPrefab ??
                                     HorsemannAxeItem.ItemPrefab ??

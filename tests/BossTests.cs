@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -79,6 +80,23 @@ public class BossTests
         Assert.Equal("Hips", skinned.rootBone.name);
         Assert.NotNull(Utils.FindChild(boss.transform, "Head").Find("HorsemanPumpkinGlow"));
         Assert.Contains("Successfully applied SkinnedMeshRenderer", host.Log);
+    }
+
+    [Fact]
+    public void ObjLoaderSkipsLod1GroupsComputesMissingNormalsAndTakesLargeMeshes()
+    {
+        using var host = new GameHost().Start(world: false);
+        string resources = Directory.CreateDirectory(Path.Combine(host.PluginDir, "Resources")).FullName;
+        File.WriteAllText(Path.Combine(resources, "test_lod.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\ng body\nusemtl mat\nf 1 2 3\ng body_lod1\nusemtl mat\nf 1 3 2\n");
+        var mesh = (Mesh)GameHost.CallPlugin("Visuals.MeshLoader", "LoadObjMesh", "test_lod", true);
+        Assert.Equal(new[] { 0, 2, 1 }, mesh.GetTriangles(0));
+        Assert.Equal(1, mesh.subMeshCount);
+        Assert.All(mesh.normals, n => Assert.Equal(1.0, Mathf.Abs(n.z), 3));
+
+        var big = new StringBuilder();
+        for (int i = 0; i < 21846; i++) big.Append($"v {i} 0 0\nv {i} 1 0\nv {i} 0 1\nf {3 * i + 1} {3 * i + 2} {3 * i + 3}\n");
+        File.WriteAllText(Path.Combine(resources, "test_big.obj"), big.ToString());
+        Assert.Equal(65538, ((Mesh)GameHost.CallPlugin("Visuals.MeshLoader", "LoadObjMesh", "test_big", true)).vertices.Length);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Reflection.Metadata;
 using System.Reflection.Metadata.Ecma335;
 using System.Reflection.PortableExecutable;
@@ -86,6 +87,11 @@ public sealed class GameHost : IDisposable
     /// <summary>Changes a setting of the running plug-in, as a config manager would.</summary>
     public static void SetSetting<T>(string section, string key, T value) =>
         Chainloader.Plugins.Last().Config.Bind(section, key, value, "").Value = value;
+
+    /// <summary>Calls a static method, public or not, of the loaded plug-in's own copy.</summary>
+    public static object CallPlugin(string type, string method, params object[] args) =>
+        Chainloader.Plugins.Last().GetType().Assembly.GetType("TheHeadlessWanderer." + type)
+            .GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
 
     public static ItemDrop.ItemData.SharedData Shared(string itemName) =>
         ObjectDB.instance.GetItemPrefab(itemName).GetComponent<ItemDrop>().m_itemData.m_shared;

@@ -100,11 +100,11 @@ namespace TheHeadlessWanderer.Visuals
 
                     int newIdx = finalVerts.Count;
                     // Positions are looked up when the face is read, so only "v" lines above the
-                    // face count. Out-of-range indices fall back to zero position, zero uv and an
-                    // up normal.
+                    // face count. Out-of-range indices fall back to zero position and zero uv; a
+                    // missing normal adds none, so the normals are recalculated below.
                     finalVerts.Add((vIdx >= 0 && vIdx < rawPos.Count) ? rawPos[vIdx] : Vector3.zero);
                     finalUvs.Add((uvIdx >= 0 && uvIdx < rawUv.Count) ? rawUv[uvIdx] : Vector2.zero);
-                    finalNorms.Add((nIdx >= 0 && nIdx < rawNorm.Count) ? rawNorm[nIdx] : Vector3.up);
+                    if (nIdx >= 0 && nIdx < rawNorm.Count) finalNorms.Add(rawNorm[nIdx]);
                     vertexLookup[key] = newIdx;
                     return newIdx;
                 }
@@ -123,9 +123,10 @@ namespace TheHeadlessWanderer.Visuals
                             line.StartsWith("o ", StringComparison.Ordinal))
                         {
                             string val = line.Substring(line.IndexOf(' ') + 1).Trim();
-                            // The flag reflects only the latest header. A following "usemtl"
-                            // without "lod1" turns face reading back on, even inside a lod1 group.
-                            skipCurrentSubmesh = val.IndexOf("lod1", StringComparison.OrdinalIgnoreCase) >= 0;
+                            // A "g" or "o" header sets the flag; a "usemtl" inside a lod1 group
+                            // keeps it, so only a new group or object turns face reading back on.
+                            skipCurrentSubmesh = val.IndexOf("lod1", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                                                 (skipCurrentSubmesh && line.StartsWith("usemtl ", StringComparison.Ordinal));
 
                             // A new submesh starts only if the current one has indices, so
                             // back-to-back headers such as "g" then "usemtl" share one submesh.
@@ -227,11 +228,21 @@ namespace TheHeadlessWanderer.Visuals
                 Mesh mesh = new Mesh
                 {
                     name = objName,
+                    // 16-bit indices reach only 65535 vertices; larger meshes need 32-bit ones.
+                    indexFormat = finalVerts.Count > 65535 ? UnityEngine.Rendering.IndexFormat.UInt32 : UnityEngine.Rendering.IndexFormat.UInt16,
                 };
 
                 mesh.SetVertices(finalVerts);
                 mesh.SetUVs(0, finalUvs);
 
+                // Register sub-meshes
+                mesh.subMeshCount = submeshes.Count;
+                for (int i = 0; i < submeshes.Count; i++)
+                {
+                    mesh.SetTriangles(submeshes[i], i, true);
+                }
+
+                // Recalculating needs the triangles, so the normals follow them.
                 if (finalNorms.Count == finalVerts.Count)
                 {
                     mesh.SetNormals(finalNorms);
@@ -239,13 +250,6 @@ namespace TheHeadlessWanderer.Visuals
                 else
                 {
                     mesh.RecalculateNormals();
-                }
-
-                // Register sub-meshes
-                mesh.subMeshCount = submeshes.Count;
-                for (int i = 0; i < submeshes.Count; i++)
-                {
-                    mesh.SetTriangles(submeshes[i], i, true);
                 }
 
                 mesh.RecalculateBounds();

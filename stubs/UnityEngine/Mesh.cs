@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -23,6 +24,9 @@ namespace UnityEngine
 
         public Bounds bounds { get; set; }
 
+        /// <summary>16-bit indices by default, as in Unity: they reach vertices 0 to 65535 only.</summary>
+        public IndexFormat indexFormat { get; set; }
+
         public Vector3[] vertices
         {
             get => (Vector3[])verts.Clone();
@@ -42,6 +46,8 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) => verts = inVertices.ToArray();
+
+        public Vector3[] normals => (Vector3[])norms.Clone();
 
         public void SetNormals(List<Vector3> inNormals) => norms = inNormals.ToArray();
 
@@ -78,6 +84,7 @@ namespace UnityEngine
         {
             if (submesh < 0 || submesh >= subMeshes.Count) throw new IndexOutOfRangeException($"Mesh.SetTriangles: submesh {submesh} out of range.");
             if (triangles.Any(i => i < 0 || i >= verts.Length)) throw new ArgumentException("Mesh.SetTriangles: index out of bounds of the vertices.");
+            if (indexFormat == IndexFormat.UInt16 && triangles.Any(i => i > ushort.MaxValue)) throw new ArgumentException("Mesh.SetTriangles: index beyond the 16-bit index format.");
             subMeshes[submesh] = (int[])triangles.Clone();
             if (calculateBounds) RecalculateBounds();
         }
@@ -120,7 +127,7 @@ namespace UnityEngine
 
         internal Mesh Copy() => new Mesh
         {
-            name = name, verts = verts, norms = norms, uvs = uvs, subMeshes = subMeshes.ToList(), poses = poses, weights = weights,
+            name = name, indexFormat = indexFormat, verts = verts, norms = norms, uvs = uvs, subMeshes = subMeshes.ToList(), poses = poses, weights = weights,
             bounds = bounds,
         };
     }

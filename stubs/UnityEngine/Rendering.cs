@@ -1,4 +1,4 @@
-// Stand-in for Unity's Shader, Material, Texture, Texture2D, Sprite and their enums (UnityEngine,
+// Stand-in for Unity's Shader, Material, Texture, Texture2D, Sprite, their enums and the mesh IndexFormat (UnityEngine,
 // UnityEngine.Rendering): plain replacement written for this mod's tests; not Unity's code.
 using System;
 using System.Collections.Generic;
@@ -10,6 +10,11 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off, On, TwoSided, ShadowsOnly,
+    }
+
+    public enum IndexFormat
+    {
+        UInt16, UInt32,
     }
 
     public enum GraphicsDeviceType

@@ -100,6 +100,26 @@ public class BossTests
     }
 
     [Fact]
+    public void SkinWeightsBlendWithoutJumpsAtTheNeckWristsElbowsAndHips()
+    {
+        using var host = new GameHost().Start(world: false);
+        string[] names = { "Hips", "Spine", "Spine1", "Spine2", "Head", "RightArm", "RightForeArm", "RightHand", "LeftArm", "LeftForeArm", "LeftHand", "LeftUpLeg" };
+        Transform[] bones = names.Select(n => new GameObject(n).transform).ToArray();
+        Vector3[] seams = { new Vector3(0f, 1.70f, 0f), new Vector3(-0.2f, 1.05f, 0f), new Vector3(0.2f, 1.05f, 0f), new Vector3(-0.2f, 1.35f, 0f), new Vector3(0.2f, 1.35f, 0f), new Vector3(0.1f, 0.95f, 0f) };
+        var mesh = new Mesh { vertices = seams.SelectMany(v => new[] { v - new Vector3(0f, 0.001f, 0f), v }).ToArray() };
+        BoneWeight[] weights = ((Mesh)GameHost.CallPlugin("Visuals.CharacterSkinningHelper", "BuildSkinnedMesh", mesh, bones, bones[0])).boneWeights;
+
+        float Weight(BoneWeight w, int bone) => (w.boneIndex0 == bone ? w.weight0 : 0f) + (w.boneIndex1 == bone ? w.weight1 : 0f);
+        for (int i = 0; i < weights.Length; i += 2)
+        {
+            for (int bone = 0; bone < names.Length; bone++)
+            {
+                Assert.True(Mathf.Abs(Weight(weights[i], bone) - Weight(weights[i + 1], bone)) < 0.05f, $"{names[bone]} jumps at {seams[i / 2]}");
+            }
+        }
+    }
+
+    [Fact]
     public void PlainLookDarkensTheDraugrAndGivesItAPumpkinHead()
     {
         using var host = GameHost.Started("[3 - Boss Stats]\nUseCustomHorsemanModel = false\n");

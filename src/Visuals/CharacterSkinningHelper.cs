@@ -251,17 +251,18 @@ namespace TheHeadlessWanderer.Visuals
                 {
                     if (v.y < 1.05f) // Hand / wrist
                     {
-                        // Example: y = 1.01 gives t ≈ 0.43, so hand 0.57 and forearm 0.43.
+                        // The forearm takes at most half, meeting the forearm block at 1.05.
+                        // Example: y = 1.01 gives t ≈ 0.43, so hand 0.79 and forearm 0.21.
                         if (v.y < 0.98f) { bone0 = rHand; w0 = 1.0f; }
-                        else { float t = (v.y - 0.98f) / 0.07f; bone0 = rHand; w0 = 1f - t; bone1 = rLowerArm; w1 = t; }
+                        else { float t = (v.y - 0.98f) / 0.07f; bone0 = rHand; w0 = 1f - t * 0.5f; bone1 = rLowerArm; w1 = t * 0.5f; }
                     }
                     else if (v.y < 1.35f) // Forearm to UpperArm transition 1.05m to 1.35m
                     {
-                        // The forearm weight ramps up over 1.05–1.12 and the upper arm weight
-                        // ramps up over 1.28–1.35. Between the two ramps the vertex is forearm
-                        // only.
-                        if (v.y < 1.12f) { float t = (v.y - 1.05f) / 0.07f; bone0 = rLowerArm; w0 = t; bone1 = rHand; w1 = 1f - t; }
-                        else if (v.y > 1.28f) { float t = (v.y - 1.28f) / 0.07f; bone0 = rUpperArm; w0 = t; bone1 = rLowerArm; w1 = 1f - t; }
+                        // The forearm weight ramps up from half over 1.05–1.12 and the upper arm
+                        // weight ramps up to half over 1.28–1.35. Between the two ramps the
+                        // vertex is forearm only.
+                        if (v.y < 1.12f) { float t = (v.y - 1.05f) / 0.07f; bone0 = rLowerArm; w0 = 0.5f + 0.5f * t; bone1 = rHand; w1 = 1f - w0; }
+                        else if (v.y > 1.28f) { float t = (v.y - 1.28f) / 0.07f; bone0 = rUpperArm; w0 = t * 0.5f; bone1 = rLowerArm; w1 = 1f - w0; }
                         else { bone0 = rLowerArm; w0 = 1.0f; }
                     }
                     else if (v.y < 1.42f) // UpperArm to Shoulder pivot 1.35m to 1.42m
@@ -292,12 +293,12 @@ namespace TheHeadlessWanderer.Visuals
                     if (v.y < 1.05f) // Hand / wrist
                     {
                         if (v.y < 0.98f) { bone0 = lHand; w0 = 1.0f; }
-                        else { float t = (v.y - 0.98f) / 0.07f; bone0 = lHand; w0 = 1f - t; bone1 = lLowerArm; w1 = t; }
+                        else { float t = (v.y - 0.98f) / 0.07f; bone0 = lHand; w0 = 1f - t * 0.5f; bone1 = lLowerArm; w1 = t * 0.5f; }
                     }
                     else if (v.y < 1.35f) // Forearm to UpperArm transition 1.05m to 1.35m
                     {
-                        if (v.y < 1.12f) { float t = (v.y - 1.05f) / 0.07f; bone0 = lLowerArm; w0 = t; bone1 = lHand; w1 = 1f - t; }
-                        else if (v.y > 1.28f) { float t = (v.y - 1.28f) / 0.07f; bone0 = lUpperArm; w0 = t; bone1 = lLowerArm; w1 = 1f - t; }
+                        if (v.y < 1.12f) { float t = (v.y - 1.05f) / 0.07f; bone0 = lLowerArm; w0 = 0.5f + 0.5f * t; bone1 = lHand; w1 = 1f - w0; }
+                        else if (v.y > 1.28f) { float t = (v.y - 1.28f) / 0.07f; bone0 = lUpperArm; w0 = t * 0.5f; bone1 = lLowerArm; w1 = 1f - w0; }
                         else { bone0 = lLowerArm; w0 = 1.0f; }
                     }
                     else if (v.y < 1.42f) // UpperArm to Shoulder pivot 1.35m to 1.42m
@@ -351,9 +352,10 @@ namespace TheHeadlessWanderer.Visuals
                         if (v.y > 0.88f)
                         {
                             float t = (v.y - 0.88f) / 0.07f;
-                            // Across 0.88–0.95 the hips take up to half the weight. Below 0.88,
-                            // vertices within 0.04 of the midline keep 20% hips.
-                            bone0 = uBone; w0 = 1f - t * 0.5f; bone1 = hips; w1 = t * 0.5f;
+                            // Across 0.88–0.95 the hips take over the whole weight, meeting the
+                            // torso at 0.95. Below 0.88, vertices within 0.04 of the midline keep
+                            // 20% hips.
+                            bone0 = uBone; w0 = 1f - t; bone1 = hips; w1 = t;
                         }
                         else
                         {
@@ -388,9 +390,10 @@ namespace TheHeadlessWanderer.Visuals
                 }
                 else // Neck interpolation between Spine2 and Head
                 {
-                    // Only reached for non-head vertices below 1.70, so t stays under 1.
+                    // Only reached for non-head vertices below 1.70, so t stays under 1 and the
+                    // head takes at most half, meeting the neck transition at 1.70.
                     float t = (v.y - 1.55f) / 0.15f;
-                    bone0 = spine2; w0 = 1f - t; bone1 = head; w1 = t;
+                    bone0 = spine2; w0 = 1f - t * 0.5f; bone1 = head; w1 = t * 0.5f;
                 }
 
                 weights[i].boneIndex0 = bone0;

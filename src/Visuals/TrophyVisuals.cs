@@ -62,9 +62,12 @@ namespace TheHeadlessWanderer.Visuals
                 _trophyMaterial.EnableKeyword("_EMISSION");
             }
 
-            // Forces opaque mode and clears the alpha keywords, so a transparent template does not
-            // carry its blending over to the trophy.
+            // Forces opaque mode, blend state and depth writes and clears the alpha keywords, so a
+            // transparent template does not carry its blending over to the trophy.
             if (_trophyMaterial.HasProperty("_Mode")) _trophyMaterial.SetFloat("_Mode", 0.0f);
+            _trophyMaterial.SetFloat("_SrcBlend", 1.0f); // BlendMode.One
+            _trophyMaterial.SetFloat("_DstBlend", 0.0f); // BlendMode.Zero
+            _trophyMaterial.SetFloat("_ZWrite", 1.0f);
             _trophyMaterial.DisableKeyword("_ALPHABLEND_ON");
             _trophyMaterial.DisableKeyword("_ALPHAPREMULTIPLY_ON");
             _trophyMaterial.renderQueue = 2000; // Match Opaque geometry render queue

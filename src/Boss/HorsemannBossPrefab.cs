@@ -452,7 +452,7 @@ namespace TheHeadlessWanderer.Boss
             // Choose source weapon
             GameObject sourceWeapon = netScene.GetPrefab("BattleaxeGold_BloodLightning") ??
                                       Items.HorsemannAxeItem.ItemPrefab ??
-                                      ObjectDB.instance?.GetItemPrefab("AxeHeadlessWanderer") ??
+                                      ObjectDB.instance?.GetItemPrefab(Items.HorsemannAxeItem.PrefabName) ??
                                       netScene.GetPrefab("draugr_axe") ??
                                       netScene.GetPrefab("draugr_sword") ??
                                       netScene.GetPrefab("BattleaxeCrystal");
@@ -682,7 +682,7 @@ namespace TheHeadlessWanderer.Boss
         private static void ConfigureBossComponents(GameObject boss, GameObject bossAxePrefab = null)
         {
             GameObject axePrefab = bossAxePrefab ?? BossWeaponPrefab ?? Items.HorsemannAxeItem.ItemPrefab ?? 
-                                   ObjectDB.instance?.GetItemPrefab("AxeHeadlessWanderer");
+                                   ObjectDB.instance?.GetItemPrefab(Items.HorsemannAxeItem.PrefabName);
 
             // Configure Humanoid character stats
             Humanoid humanoid = boss.GetComponent<Humanoid>();
@@ -860,7 +860,7 @@ namespace TheHeadlessWanderer.Boss
             // The plain axe item is dropped rather than the boss weapon clone. The clone is used
             // only when neither item prefab exists.
             GameObject vanillaAxePrefab = Items.HorsemannAxeItem.ItemPrefab ??
-                                          ObjectDB.instance?.GetItemPrefab("AxeHeadlessWanderer") ??
+                                          ObjectDB.instance?.GetItemPrefab(Items.HorsemannAxeItem.PrefabName) ??
                                           axePrefab;
             if (vanillaAxePrefab != null)
             {
@@ -873,7 +873,7 @@ namespace TheHeadlessWanderer.Boss
                 });
             }
 
-            GameObject candyPrefab = ObjectDB.instance?.GetItemPrefab("SpookyCandy");
+            GameObject candyPrefab = ObjectDB.instance?.GetItemPrefab(Items.SpookyCandyItem.PrefabName);
             if (candyPrefab != null)
             {
                 drops.m_drops.Add(new CharacterDrop.Drop
@@ -885,7 +885,7 @@ namespace TheHeadlessWanderer.Boss
                 });
             }
 
-            GameObject helmetPrefab = ObjectDB.instance?.GetItemPrefab("HelmetHeadlessWanderer");
+            GameObject helmetPrefab = ObjectDB.instance?.GetItemPrefab(Items.PumpkinHelmetItem.PrefabName);
             if (helmetPrefab != null)
             {
                 drops.m_drops.Add(new CharacterDrop.Drop
@@ -897,7 +897,7 @@ namespace TheHeadlessWanderer.Boss
                 });
             }
 
-            GameObject trophyPrefab = ObjectDB.instance?.GetItemPrefab("TrophyHeadlessWanderer");
+            GameObject trophyPrefab = ObjectDB.instance?.GetItemPrefab(Items.SpectralSoulItem.PrefabName);
             if (trophyPrefab != null)
             {
                 drops.m_drops.Add(new CharacterDrop.Drop

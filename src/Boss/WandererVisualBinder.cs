@@ -181,7 +181,7 @@ namespace TheHeadlessWanderer.Boss
                 _customVisualRoot.localRotation = Quaternion.Euler(0f, 180f, 0f);
                 // The custom model is scaled by a fixed base factor times the configured scale,
                 // e.g. 0.0187 with a setting of 2 gives 0.0374.
-                _customVisualRoot.localScale = Vector3.one * (0.0187f * ModConfig.CustomModelScale.Value);
+                _customVisualRoot.localScale = Vector3.one * (HorsemannBossPrefab.CustomModelBaseScale * ModConfig.CustomModelScale.Value);
 
                 _customAnimator = _customVisualRoot.GetComponentInChildren<Animator>(true);
                 if (_customAnimator != null)

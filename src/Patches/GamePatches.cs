@@ -127,14 +127,14 @@ namespace TheHeadlessWanderer.Patches
                 }
 
                 // 1. Register custom armor and items to ZNetScene
-                RegisterItemToZNetScene(__instance, PumpkinHelmetItem.ItemPrefab, "HelmetHorsemannPumpkin");
-                RegisterItemToZNetScene(__instance, HorsemannAxeItem.ItemPrefab, "AxeHorsemann");
+                RegisterItemToZNetScene(__instance, PumpkinHelmetItem.ItemPrefab, PumpkinHelmetItem.LegacyPrefabName);
+                RegisterItemToZNetScene(__instance, HorsemannAxeItem.ItemPrefab, HorsemannAxeItem.LegacyPrefabName);
                 RegisterItemToZNetScene(__instance, SpookyCandyItem.ItemPrefab);
-                RegisterItemToZNetScene(__instance, SpectralSoulItem.ItemPrefab, "TrophyHorsemann");
+                RegisterItemToZNetScene(__instance, SpectralSoulItem.ItemPrefab, SpectralSoulItem.LegacyPrefabName);
 
                 // 2. Register the Boss NPC character
                 HorsemannBossPrefab.RegisterPrefab(__instance, container);
-                RegisterItemToZNetScene(__instance, HorsemannBossPrefab.BossWeaponPrefab, "AxeHorsemann_Boss");
+                RegisterItemToZNetScene(__instance, HorsemannBossPrefab.BossWeaponPrefab, HorsemannBossPrefab.LegacyBossWeaponName);
 
                 // Register Altar Piece prefab (for netScene and objectDb if missed)
                 if (ObjectDB.instance != null)
@@ -208,24 +208,24 @@ namespace TheHeadlessWanderer.Patches
                 string prefabName = Utils.GetPrefabName(__instance.gameObject.name);
 
                 // Current and older prefab names both map to the same item prefab.
-                if (prefabName == "AxeHeadlessWanderer_Boss" || prefabName == "AxeHorsemann_Boss")
+                if (prefabName == HorsemannBossPrefab.BossWeaponName || prefabName == HorsemannBossPrefab.LegacyBossWeaponName)
                 {
                     // Falls back to the player axe when the boss weapon prefab is not built yet.
                     __instance.m_itemData.m_dropPrefab = HorsemannBossPrefab.BossWeaponPrefab ?? HorsemannAxeItem.ItemPrefab;
                 }
-                else if (prefabName == "AxeHeadlessWanderer" || prefabName == "AxeHorsemann")
+                else if (prefabName == HorsemannAxeItem.PrefabName || prefabName == HorsemannAxeItem.LegacyPrefabName)
                 {
                     __instance.m_itemData.m_dropPrefab = HorsemannAxeItem.ItemPrefab;
                 }
-                else if (prefabName == "HelmetHeadlessWanderer" || prefabName == "HelmetHorsemannPumpkin")
+                else if (prefabName == PumpkinHelmetItem.PrefabName || prefabName == PumpkinHelmetItem.LegacyPrefabName)
                 {
                     __instance.m_itemData.m_dropPrefab = PumpkinHelmetItem.ItemPrefab;
                 }
-                else if (prefabName == "SpookyCandy")
+                else if (prefabName == SpookyCandyItem.PrefabName)
                 {
                     __instance.m_itemData.m_dropPrefab = SpookyCandyItem.ItemPrefab;
                 }
-                else if (prefabName == "TrophyHeadlessWanderer" || prefabName == "TrophyHorsemann")
+                else if (prefabName == SpectralSoulItem.PrefabName || prefabName == SpectralSoulItem.LegacyPrefabName)
                 {
                     __instance.m_itemData.m_dropPrefab = SpectralSoulItem.ItemPrefab;
                 }

@@ -50,7 +50,7 @@ namespace TheHeadlessWanderer.Patches
                 if (item.m_dropPrefab == null && isWandererAxe)
                     item.m_dropPrefab = HorsemannBossPrefab.BossWeaponPrefab ??
                                         HorsemannAxeItem.ItemPrefab ??
-                                        ObjectDB.instance.GetItemPrefab("AxeHeadlessWanderer") ??
+                                        ObjectDB.instance.GetItemPrefab(HorsemannAxeItem.PrefabName) ??
                                         ObjectDB.instance.GetItemPrefab("BattleaxeGold_BloodLightning") ??
                                         ObjectDB.instance.GetItemPrefab("BattleaxeCrystal");
             }
@@ -61,8 +61,8 @@ namespace TheHeadlessWanderer.Patches
             {
                 item.m_dropPrefab = HorsemannBossPrefab.BossWeaponPrefab ??
                                     HorsemannAxeItem.ItemPrefab ??
-                                    ZNetScene.instance.GetPrefab("AxeHeadlessWanderer_Boss") ??
-                                    ZNetScene.instance.GetPrefab("AxeHeadlessWanderer");
+                                    ZNetScene.instance.GetPrefab(HorsemannBossPrefab.BossWeaponName) ??
+                                    ZNetScene.instance.GetPrefab(HorsemannAxeItem.PrefabName);
             }
         }
     }

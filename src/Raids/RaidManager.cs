@@ -62,7 +62,7 @@ namespace TheHeadlessWanderer.Raids
 
             // When the prefab is missing, the event stays registered with whatever spawns it
             // already had until the ZNetScene.Awake patch calls this again.
-            GameObject bossPrefab = HorsemannBossPrefab.BossPrefab ?? ZNetScene.instance?.GetPrefab("HeadlessWanderer");
+            GameObject bossPrefab = HorsemannBossPrefab.BossPrefab ?? ZNetScene.instance?.GetPrefab(HorsemannBossPrefab.PrefabName);
             if (bossPrefab != null)
             {
                 // Cleared first so repeated registrations leave exactly one boss spawn entry.

@@ -28,7 +28,7 @@ namespace TheHeadlessWanderer.Spawns
 
             // Falls back to the ZNetScene lookup; when both are missing the call returns and the
             // ZNetScene.Awake patch tries again later.
-            GameObject bossPrefab = HorsemannBossPrefab.BossPrefab ?? ZNetScene.instance?.GetPrefab("HeadlessWanderer");
+            GameObject bossPrefab = HorsemannBossPrefab.BossPrefab ?? ZNetScene.instance?.GetPrefab(HorsemannBossPrefab.PrefabName);
             if (bossPrefab == null)
             {
                 Plugin.LogWarning("Boss prefab not yet available when registering wild spawn; will retry.");

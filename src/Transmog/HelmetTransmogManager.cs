@@ -27,7 +27,7 @@ namespace TheHeadlessWanderer.Transmog
             get
             {
                 // Computed lazily on first use, with 0 meaning not yet computed.
-                if (_pumpkinHash == 0) _pumpkinHash = "HelmetHeadlessWanderer".GetStableHashCode();
+                if (_pumpkinHash == 0) _pumpkinHash = Items.PumpkinHelmetItem.PrefabName.GetStableHashCode();
                 return _pumpkinHash;
             }
         }

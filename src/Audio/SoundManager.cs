@@ -281,7 +281,7 @@ public static class SoundManager
         {
             // The spawn prefab is created only so PlaySpawnFanfare can find it by name; the result
             // is not used here.
-            GameObject spawnSfx = CreateCustomSFX(netScene, container, "sfx_wanderer_spawn", "sfx_draugr_alerted", SpawnMusicClip,
+            CreateCustomSFX(netScene, container, "sfx_wanderer_spawn", "sfx_draugr_alerted", SpawnMusicClip,
                 1.25f, 20.0f, 100.0f);
 
             if (boss.GetComponent<HeadlessWandererAudio>() == null)

@@ -16,16 +16,16 @@ namespace TheHeadlessWanderer.Boss
         {
             // Tries bone names in both casings, then a full armature path, so it fits rigs that
             // differ in naming.
-            _headBone = Utils.FindChild(base.transform, "Head") ?? Utils.FindChild(base.transform, "head");
+            _headBone = Utils.FindChild(transform, "Head") ?? Utils.FindChild(transform, "head");
             if (_headBone == null)
             {
-                _headBone = Utils.FindChild(base.transform, "Visual/Armature/Hips/Spine/Spine1/Spine2/Neck/Head");
+                _headBone = Utils.FindChild(transform, "Visual/Armature/Hips/Spine/Spine1/Spine2/Neck/Head");
             }
 
-            _neckBone = Utils.FindChild(base.transform, "Neck") ?? Utils.FindChild(base.transform, "neck");
+            _neckBone = Utils.FindChild(transform, "Neck") ?? Utils.FindChild(transform, "neck");
             if (_neckBone == null)
             {
-                _neckBone = Utils.FindChild(base.transform, "Visual/Armature/Hips/Spine/Spine1/Spine2/Neck");
+                _neckBone = Utils.FindChild(transform, "Visual/Armature/Hips/Spine/Spine1/Spine2/Neck");
             }
 
             // Falls back to the head's parent, which is normally the neck in a humanoid rig.
@@ -36,7 +36,7 @@ namespace TheHeadlessWanderer.Boss
 
             if (_neckBone != null && _pumpkinHeadInstance == null)
             {
-                _pumpkinHeadInstance = PumpkinVisuals.CreatePumpkinVisualInstance(true, base.gameObject);
+                _pumpkinHeadInstance = PumpkinVisuals.CreatePumpkinVisualInstance(true, gameObject);
                 // Parented to the neck, not the head, so zeroing the head's scale does not also
                 // shrink the pumpkin.
                 _pumpkinHeadInstance.transform.SetParent(_neckBone, false);
@@ -53,7 +53,7 @@ namespace TheHeadlessWanderer.Boss
                 _pumpkinHeadInstance.transform.localRotation = Quaternion.identity;
                 _pumpkinHeadInstance.transform.localScale = Vector3.one;
 
-                int parentLayer = base.gameObject.layer;
+                int parentLayer = gameObject.layer;
                 _pumpkinHeadInstance.layer = parentLayer;
                 // Only direct children are relabelled; deeper descendants keep their own layer.
                 foreach (Transform child in _pumpkinHeadInstance.transform)

@@ -508,10 +508,9 @@ namespace TheHeadlessWanderer.Boss
                 // weapon's value.
                 StatusEffect burningEffect = ObjectDB.instance?.GetStatusEffect(StringExtensionMethods.GetStableHashCode("Burning")) ??
                                              ObjectDB.instance?.m_StatusEffects?.Find(se => se != null && (se.name.Equals("Burning", System.StringComparison.OrdinalIgnoreCase) || se.name.Equals("SE_Burning", System.StringComparison.OrdinalIgnoreCase)));
-                StatusEffect seBurning = burningEffect;
-                if (seBurning != null)
+                if (burningEffect != null)
                 {
-                    shared.m_attackStatusEffect = seBurning;
+                    shared.m_attackStatusEffect = burningEffect;
                     shared.m_attackStatusEffectChance = 0.25f;
                 }
                 else

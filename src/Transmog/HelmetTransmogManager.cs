@@ -39,7 +39,7 @@ namespace TheHeadlessWanderer.Transmog
             _subscribedToConfig = true;
             if (TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive != null)
             {
-                TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive.SettingChanged += (object _, System.EventArgs _) =>
+                TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive.SettingChanged += (_, _) =>
                 {
                     if (Player.m_localPlayer != null && Player.m_localPlayer.m_visEquipment != null)
                     {

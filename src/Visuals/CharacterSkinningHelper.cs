@@ -67,8 +67,7 @@ namespace TheHeadlessWanderer.Visuals
             skinnedGo.transform.localScale = Vector3.one * (0.72f * TheHeadlessWanderer.Configuration.ModConfig.CustomModelScale.Value);
             // Copying the layer means cameras and culling masks treat the new visual like the
             // creature it belongs to.
-            int boneCharLayer = visTransform.gameObject.layer;
-            skinnedGo.layer = boneCharLayer;
+            skinnedGo.layer = visTransform.gameObject.layer;
 
             // Load raw Wavefront OBJ mesh
             Mesh rawMesh = MeshLoader.LoadObjMesh("headless_horseman", false) ?? MeshLoader.LoadObjMesh("headless_horeman", false);

@@ -76,7 +76,7 @@ namespace TheHeadlessWanderer.Visuals
                 submeshes.Add(currentSubmesh);
 
                 // Dedup mapping: key is a tuple of (posIdx, uvIdx, normIdx)
-                Dictionary<ValueTuple<int, int, int>, int> vertexLookup = new Dictionary<ValueTuple<int, int, int>, int>(4096);
+                Dictionary<(int, int, int), int> vertexLookup = new Dictionary<(int, int, int), int>(4096);
 
                 // Function-local helper to load unrolled vertex
                 int GetOrAddVertex(string token)
@@ -92,7 +92,7 @@ namespace TheHeadlessWanderer.Visuals
                     // Corners with the same position, uv and normal triple share one output
                     // vertex. Any difference in the triple creates a separate vertex, which keeps
                     // hard edges and uv seams.
-                    var key = new ValueTuple<int, int, int>(vIdx, uvIdx, nIdx);
+                    var key = (vIdx, uvIdx, nIdx);
                     if (vertexLookup.TryGetValue(key, out int existingIdx))
                     {
                         return existingIdx;

@@ -58,7 +58,7 @@ namespace TheHeadlessWanderer.Visuals
                 // The glow goes into both emission slots so either property name the shader reads
                 // will find it.
                 _trophyMaterial.SetTexture(PropEmissiveTex, tGlow);
-                _trophyMaterial.SetColor(PropEmissionColor, new UnityEngine.Color(1.0f, 0.45f, 0.05f) * 1.0f);
+                _trophyMaterial.SetColor(PropEmissionColor, new UnityEngine.Color(1.0f, 0.45f, 0.05f));
                 _trophyMaterial.EnableKeyword("_EMISSION");
             }
 

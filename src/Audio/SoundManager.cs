@@ -122,15 +122,15 @@ public static class SoundManager
 
                     if (uwr.result == UnityWebRequest.Result.Success)
                     {
-                        AudioClip myClip = DownloadHandlerAudioClip.GetContent(uwr);
-                        myClip.name = clipName;
+                        AudioClip clip = DownloadHandlerAudioClip.GetContent(uwr);
+                        clip.name = clipName;
                         // Keeps the clip across scene loads, since the dictionary holds the only
                         // reference and the prefabs it is attached to outlive scenes.
-                        UnityEngine.Object.DontDestroyOnLoad(myClip);
+                        UnityEngine.Object.DontDestroyOnLoad(clip);
                         // A clip that fails to load is never stored, so its property stays null
                         // and ApplyWandererSounds skips that sound.
-                        AudioClips[clipName] = myClip;
-                        Plugin.LogInfo($"Successfully loaded custom audio: {clipName} ({myClip.length:F2}s)");
+                        AudioClips[clipName] = clip;
+                        Plugin.LogInfo($"Successfully loaded custom audio: {clipName} ({clip.length:F2}s)");
                     }
                     else
                     {

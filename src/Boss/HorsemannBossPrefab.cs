@@ -722,25 +722,25 @@ namespace TheHeadlessWanderer.Boss
                 // Set default items (only the Headless Axe, no helmet so the pumpkin glow head stays visible)
                 if (axePrefab != null)
                 {
-                    ItemData.SharedData wanderingSharedData = null;
+                    ItemData.SharedData axeSharedData = null;
                     ItemDrop axeItemDrop = axePrefab.GetComponent<ItemDrop>();
                     if (axeItemDrop != null && axeItemDrop.m_itemData != null && axeItemDrop.m_itemData.m_shared != null)
                     {
-                        wanderingSharedData = axeItemDrop.m_itemData.m_shared;
+                        axeSharedData = axeItemDrop.m_itemData.m_shared;
                     }
                     
-                    if (wanderingSharedData != null)
+                    if (axeSharedData != null)
                     {
                         // The chain settings are changed on the prefab's shared data, which every
                         // instance of that item shares. So the loose axe item is affected too when
                         // it is the fallback.
-                        if (wanderingSharedData.m_attack != null)
+                        if (axeSharedData.m_attack != null)
                         {
-                            wanderingSharedData.m_attack.m_attackChainLevels = 0;
-                            wanderingSharedData.m_attack.m_attackRandomAnimations = 0;
-                            wanderingSharedData.m_attack.m_loopingAttack = false;
+                            axeSharedData.m_attack.m_attackChainLevels = 0;
+                            axeSharedData.m_attack.m_attackRandomAnimations = 0;
+                            axeSharedData.m_attack.m_loopingAttack = false;
                         }
-                        wanderingSharedData.m_secondaryAttack = null;
+                        axeSharedData.m_secondaryAttack = null;
                     }
 
                     humanoid.m_defaultItems = new[] { axePrefab };
@@ -858,14 +858,14 @@ namespace TheHeadlessWanderer.Boss
 
             // The plain axe item is dropped rather than the boss weapon clone. The clone is used
             // only when neither item prefab exists.
-            GameObject vanillaAxePrefab = Items.HorsemannAxeItem.ItemPrefab ??
+            GameObject droppedAxePrefab = Items.HorsemannAxeItem.ItemPrefab ??
                                           ObjectDB.instance?.GetItemPrefab(Items.HorsemannAxeItem.PrefabName) ??
                                           axePrefab;
-            if (vanillaAxePrefab != null)
+            if (droppedAxePrefab != null)
             {
                 drops.m_drops.Add(new CharacterDrop.Drop
                 {
-                    m_prefab = vanillaAxePrefab,
+                    m_prefab = droppedAxePrefab,
                     m_amountMin = 1,
                     m_amountMax = 1,
                     m_chance = Configuration.ModConfig.DropRateAxe.Value

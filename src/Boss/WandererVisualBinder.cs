@@ -236,10 +236,10 @@ namespace TheHeadlessWanderer.Boss
                 return;
             }
 
-            var legacyVisualGo = Utils.FindChild(transform, "Horseman_SkinnedVisual");
-            if (legacyVisualGo != null)
+            var legacyVisual = Utils.FindChild(transform, "Horseman_SkinnedVisual");
+            if (legacyVisual != null)
             {
-                _legacySmr = legacyVisualGo.GetComponent<SkinnedMeshRenderer>();
+                _legacySmr = legacyVisual.GetComponent<SkinnedMeshRenderer>();
                 if (_legacySmr != null)
                 {
                     var smrs = GetComponentsInChildren<SkinnedMeshRenderer>(true);

@@ -171,10 +171,10 @@ namespace TheHeadlessWanderer.Items
                     }
 
                     // Deletes the base axe's effect child objects by their exact names.
-                    string[] badTrans = { "Clouds", "Right", "Right (1)", "Lightning", "Lightning (3)", "Sparcs", "Splats", "Particle System", "Particle System Force Field" };
+                    string[] legacyChildrenNames = { "Clouds", "Right", "Right (1)", "Lightning", "Lightning (3)", "Sparcs", "Splats", "Particle System", "Particle System Force Field" };
                     foreach (var trans in ItemPrefab.GetComponentsInChildren<Transform>(true))
                     {
-                        if (trans != null && trans.gameObject != ItemPrefab && Array.IndexOf(badTrans, trans.gameObject.name) >= 0)
+                        if (trans != null && trans.gameObject != ItemPrefab && Array.IndexOf(legacyChildrenNames, trans.gameObject.name) >= 0)
                         {
                             UnityEngine.Object.Destroy(trans.gameObject);
                         }

@@ -31,13 +31,13 @@ public static class CandyVisuals
             _candyMaterial.SetTexture(PropMainTex, texture);
 
             // These lookups run only when the material is first built.
-            int PropEmissionMap = Shader.PropertyToID("_EmissionMap");
-            int PropEmissionColor = Shader.PropertyToID("_EmissionColor");
+            int propEmissionMap = Shader.PropertyToID("_EmissionMap");
+            int propEmissionColor = Shader.PropertyToID("_EmissionColor");
 
-            _candyMaterial.SetTexture(PropEmissionMap, texture);
+            _candyMaterial.SetTexture(propEmissionMap, texture);
             // Only _EmissionMap is set here. (1, 0.65, 0.2) x 0.7 gives (0.7, 0.455, 0.14) with
             // alpha 0.7, a dimmer glow than the axe's.
-            _candyMaterial.SetColor(PropEmissionColor, new Color(1f, 0.65f, 0.2f) * 0.7f);
+            _candyMaterial.SetColor(propEmissionColor, new Color(1f, 0.65f, 0.2f) * 0.7f);
             _candyMaterial.EnableKeyword("_EMISSION");
         }
 

@@ -123,12 +123,12 @@ namespace TheHeadlessWanderer.Visuals
                 // The offset is in the head bone's local space.
                 glowGo.transform.localPosition = new Vector3(0f, 0.45f, 0.05f);
 
-                Light l = glowGo.AddComponent<Light>();
-                l.type = LightType.Point;
-                l.color = new Color(1f, 0.52f, 0.12f);
-                l.range = 10f;
-                l.intensity = 1.0f;
-                l.shadows = LightShadows.None;
+                Light light = glowGo.AddComponent<Light>();
+                light.type = LightType.Point;
+                light.color = new Color(1f, 0.52f, 0.12f);
+                light.range = 10f;
+                light.intensity = 1.0f;
+                light.shadows = LightShadows.None;
                 glowGo.AddComponent<CandleFlicker>();
             }
 

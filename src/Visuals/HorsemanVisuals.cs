@@ -180,12 +180,12 @@ namespace TheHeadlessWanderer.Visuals
                 // together with the mesh.
                 glowHolder.transform.localPosition = new Vector3(0f, 2.45f, 0.08f);
 
-                Light l = glowHolder.AddComponent<Light>();
-                l.type = LightType.Point;
-                l.color = new Color(1.0f, 0.52f, 0.12f);
-                l.range = 10f;
-                l.intensity = 1.0f;
-                l.shadows = LightShadows.None;
+                Light light = glowHolder.AddComponent<Light>();
+                light.type = LightType.Point;
+                light.color = new Color(1.0f, 0.52f, 0.12f);
+                light.range = 10f;
+                light.intensity = 1.0f;
+                light.shadows = LightShadows.None;
 
                 // Add candle flicker
                 glowHolder.AddComponent<CandleFlicker>();

@@ -1,8 +1,6 @@
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine;
 using ServerSync;
 using System;
 using System.IO;

@@ -149,10 +149,10 @@ public static class SoundManager
         _isLoaded = true;
 
         // Apply custom sounds to the existing prefabs if they are already instantiated
-        if (TheHeadlessWanderer.Boss.HorsemannBossPrefab.BossPrefab != null)
+        if (Boss.HorsemannBossPrefab.BossPrefab != null)
         {
             // Covers the case where the boss prefab was built before loading finished.
-            ApplyWandererSounds(TheHeadlessWanderer.Boss.HorsemannBossPrefab.BossPrefab);
+            ApplyWandererSounds(Boss.HorsemannBossPrefab.BossPrefab);
         }
     }
 

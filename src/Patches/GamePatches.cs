@@ -246,7 +246,7 @@ namespace TheHeadlessWanderer.Patches
             // trigger a reaction.
             if (hit == null || hit.GetTotalDamage() <= 0.1f) return;
 
-            var binder = __instance.GetComponent<TheHeadlessWanderer.Boss.WandererVisualBinder>();
+            var binder = __instance.GetComponent<WandererVisualBinder>();
             if (binder != null)
             {
                 binder.OnTakeDamage(hit.GetTotalDamage());
@@ -263,7 +263,7 @@ namespace TheHeadlessWanderer.Patches
             // trigger the reaction.
             if (!__result || __instance == null || __instance.IsDead()) return;
 
-            var binder = __instance.GetComponent<TheHeadlessWanderer.Boss.WandererVisualBinder>();
+            var binder = __instance.GetComponent<WandererVisualBinder>();
             if (binder != null)
             {
                 // -1 is passed as given; its meaning is set by TriggerAttack.

@@ -1,9 +1,7 @@
 using HarmonyLib;
 using JetBrains.Annotations;
-using UnityEngine;
 using TheHeadlessWanderer.Boss;
 using TheHeadlessWanderer.Items;
-using TheHeadlessWanderer.Visuals;
 
 namespace TheHeadlessWanderer.Patches
 {

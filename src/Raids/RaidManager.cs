@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
 using HarmonyLib;
 using UnityEngine;
 using TheHeadlessWanderer.Boss;
 using TheHeadlessWanderer.Audio;
+using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Raids
 {
@@ -24,9 +24,9 @@ namespace TheHeadlessWanderer.Raids
         public static void RegisterRaid(RandEventSystem system)
         {
             if (system == null || system.m_events == null) return;
-            if (!TheHeadlessWanderer.Configuration.ModConfig.EnableRaid.Value) return;
+            if (!ModConfig.EnableRaid.Value) return;
 
-            Heightmap.Biome biomeMask = ParseBiomes(TheHeadlessWanderer.Configuration.ModConfig.RaidBiomes.Value);
+            Heightmap.Biome biomeMask = ParseBiomes(ModConfig.RaidBiomes.Value);
 
             // Lookup by name keeps the event list free of duplicates across repeated Awake calls.
             RandomEvent existing = system.m_events.Find(e => e.m_name == EventName);
@@ -37,8 +37,8 @@ namespace TheHeadlessWanderer.Raids
                     m_name = EventName,
                     m_enabled = true,
                     m_random = true,
-                    m_duration = TheHeadlessWanderer.Configuration.ModConfig.RaidDurationSeconds.Value,
-                    m_nearBaseOnly = TheHeadlessWanderer.Configuration.ModConfig.RaidRequiresBase.Value,
+                    m_duration = ModConfig.RaidDurationSeconds.Value,
+                    m_nearBaseOnly = ModConfig.RaidRequiresBase.Value,
                     m_pauseIfNoPlayerInArea = true,
                     m_startMessage = "$event_horsemann_start",
                     m_endMessage = "$event_horsemann_end",
@@ -52,8 +52,8 @@ namespace TheHeadlessWanderer.Raids
             else
             {
                 existing.m_enabled = true;
-                existing.m_duration = TheHeadlessWanderer.Configuration.ModConfig.RaidDurationSeconds.Value;
-                existing.m_nearBaseOnly = TheHeadlessWanderer.Configuration.ModConfig.RaidRequiresBase.Value;
+                existing.m_duration = ModConfig.RaidDurationSeconds.Value;
+                existing.m_nearBaseOnly = ModConfig.RaidRequiresBase.Value;
                 existing.m_biome = biomeMask;
                 // The list is made sure to exist before the spawn step below, which calls Clear
                 // and Add on it.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
 using HarmonyLib;
 using UnityEngine;
 using TheHeadlessWanderer.Boss;
+using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Spawns
 {
@@ -24,7 +24,7 @@ namespace TheHeadlessWanderer.Spawns
         public static void RegisterWildSpawn(SpawnSystem system)
         {
             if (system == null || system.m_spawnLists == null || system.m_spawnLists.Count == 0) return;
-            if (!TheHeadlessWanderer.Configuration.ModConfig.EnableWildSpawn.Value) return;
+            if (!ModConfig.EnableWildSpawn.Value) return;
 
             // Falls back to the ZNetScene lookup; when both are missing the call returns and the
             // ZNetScene.Awake patch tries again later.
@@ -35,7 +35,7 @@ namespace TheHeadlessWanderer.Spawns
                 return;
             }
 
-            Heightmap.Biome biomeMask = ParseBiomes(TheHeadlessWanderer.Configuration.ModConfig.WildSpawnBiomes.Value);
+            Heightmap.Biome biomeMask = ParseBiomes(ModConfig.WildSpawnBiomes.Value);
 
             // Only the first spawn list is touched.
             List<SpawnSystem.SpawnData> spawners = system.m_spawnLists[0].m_spawners;
@@ -49,11 +49,11 @@ namespace TheHeadlessWanderer.Spawns
             {
                 existing.m_enabled = true;
                 existing.m_biome = biomeMask;
-                existing.m_spawnInterval = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnInterval.Value;
-                existing.m_spawnChance = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnChance.Value;
-                existing.m_spawnAtDay = !TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value;
+                existing.m_spawnInterval = ModConfig.WildSpawnInterval.Value;
+                existing.m_spawnChance = ModConfig.WildSpawnChance.Value;
+                existing.m_spawnAtDay = !ModConfig.WildSpawnRequireNight.Value;
                 // A new list is built each time so entries never share one list instance.
-                existing.m_requiredEnvironments = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value ? 
+                existing.m_requiredEnvironments = ModConfig.WildSpawnRequireFog.Value ? 
                     new List<string> { "Misty", "Fog" } : new List<string>();
             }
             else
@@ -67,14 +67,14 @@ namespace TheHeadlessWanderer.Spawns
                     m_biome = biomeMask,
                     m_biomeArea = Heightmap.BiomeArea.Everything,
                     m_maxSpawned = 1,
-                    m_spawnInterval = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnInterval.Value,
-                    m_spawnChance = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnChance.Value,
+                    m_spawnInterval = ModConfig.WildSpawnInterval.Value,
+                    m_spawnChance = ModConfig.WildSpawnChance.Value,
                     m_spawnDistance = 1000f,
                     m_spawnRadiusMin = 40f,
                     m_spawnRadiusMax = 80f,
                     m_groupSizeMin = 1,
                     m_groupSizeMax = 1,
-                    m_spawnAtDay = !TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireNight.Value,
+                    m_spawnAtDay = !ModConfig.WildSpawnRequireNight.Value,
                     m_spawnAtNight = true,
                     m_huntPlayer = true,
                     m_canSpawnCloseToPlayer = false,
@@ -88,11 +88,11 @@ namespace TheHeadlessWanderer.Spawns
                     m_maxLevel = 1,
                     m_minLevel = 1,
                     m_groundOffset = 0.5f,
-                    m_requiredEnvironments = TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value ? 
+                    m_requiredEnvironments = ModConfig.WildSpawnRequireFog.Value ? 
                         new List<string> { "Misty", "Fog" } : new List<string>()
                 };
                 spawners.Add(spawnData);
-                Plugin.LogInfo($"Successfully registered wild roaming spawner for HeadlessWanderer (biomes: {biomeMask}, nightOnly: {!spawnData.m_spawnAtDay}, fogOnly: {TheHeadlessWanderer.Configuration.ModConfig.WildSpawnRequireFog.Value})");
+                Plugin.LogInfo($"Successfully registered wild roaming spawner for HeadlessWanderer (biomes: {biomeMask}, nightOnly: {!spawnData.m_spawnAtDay}, fogOnly: {ModConfig.WildSpawnRequireFog.Value})");
             }
         }
 

@@ -1,6 +1,6 @@
-using System;
 using HarmonyLib;
 using UnityEngine;
+using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Transmog
 {
@@ -37,9 +37,9 @@ namespace TheHeadlessWanderer.Transmog
             // Guarded so the handler is attached only once, however often the local player spawns.
             if (_subscribedToConfig) return;
             _subscribedToConfig = true;
-            if (TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive != null)
+            if (ModConfig.TransmogAlwaysActive != null)
             {
-                TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive.SettingChanged += (_, _) =>
+                ModConfig.TransmogAlwaysActive.SettingChanged += (_, _) =>
                 {
                     if (Player.m_localPlayer != null && Player.m_localPlayer.m_visEquipment != null)
                     {
@@ -84,7 +84,7 @@ namespace TheHeadlessWanderer.Transmog
             {
                 // The local player reads the config and the toggle directly, while remote players
                 // are read from their synced ZDO flag.
-                return TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive.Value || IsTransmogActive;
+                return ModConfig.TransmogAlwaysActive.Value || IsTransmogActive;
             }
             else if (player.m_nview != null && player.m_nview.GetZDO() != null)
             {
@@ -102,7 +102,7 @@ namespace TheHeadlessWanderer.Transmog
 
             // Writes the combined state, so with TransmogAlwaysActive on the flag stays true even
             // after the toggle is turned off.
-            bool shouldSync = TheHeadlessWanderer.Configuration.ModConfig.TransmogAlwaysActive.Value || IsTransmogActive;
+            bool shouldSync = ModConfig.TransmogAlwaysActive.Value || IsTransmogActive;
             player.m_nview.GetZDO().Set(ZdoTransmogKey, shouldSync);
         }
 
@@ -139,7 +139,7 @@ namespace TheHeadlessWanderer.Transmog
             if (Chat.instance != null && Chat.instance.HasFocus()) return;
             if (Console.IsVisible() || TextInput.IsVisible()) return;
 
-            if (Input.GetKeyDown(TheHeadlessWanderer.Configuration.ModConfig.TransmogToggleKey.Value))
+            if (Input.GetKeyDown(ModConfig.TransmogToggleKey.Value))
             {
                 HelmetTransmogManager.ToggleTransmog(__instance);
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Visuals;
 

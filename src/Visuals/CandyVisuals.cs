@@ -1,7 +1,5 @@
-using System;
 using UnityEngine;
 using UnityEngine.Rendering;
-using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Visuals;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
 using UnityEngine;
+using TheHeadlessWanderer.Configuration;
 
 namespace TheHeadlessWanderer.Visuals
 {
@@ -64,7 +64,7 @@ namespace TheHeadlessWanderer.Visuals
             skinnedGo.transform.localRotation = Quaternion.identity;
             // Example: a configured scale of 1.25 gives 0.72 × 1.25 = 0.9. On the first call this
             // scale is baked into the cached bind poses.
-            skinnedGo.transform.localScale = Vector3.one * (0.72f * TheHeadlessWanderer.Configuration.ModConfig.CustomModelScale.Value);
+            skinnedGo.transform.localScale = Vector3.one * (0.72f * ModConfig.CustomModelScale.Value);
             // Copying the layer means cameras and culling masks treat the new visual like the
             // creature it belongs to.
             skinnedGo.layer = visTransform.gameObject.layer;

@@ -1,6 +1,4 @@
-using BepInEx;
 using UnityEngine;
-using HarmonyLib;
 
 namespace TheHeadlessWanderer.Visuals
 {
@@ -13,22 +11,22 @@ namespace TheHeadlessWanderer.Visuals
         /// Built once and reused by every trophy instance, so changes made to it show on all of
         /// them.
         /// </summary>
-        private static UnityEngine.Material _trophyMaterial;
+        private static Material _trophyMaterial;
 
         // Shader property caches
-        private static readonly int PropMainTex = UnityEngine.Shader.PropertyToID("_MainTex");
-        private static readonly int PropBumpMap = UnityEngine.Shader.PropertyToID("_BumpMap");
-        private static readonly int PropBumpScale = UnityEngine.Shader.PropertyToID("_BumpScale");
-        private static readonly int PropEmissionMap = UnityEngine.Shader.PropertyToID("_EmissionMap");
-        private static readonly int PropEmissiveTex = UnityEngine.Shader.PropertyToID("_EmissiveTex");
-        private static readonly int PropEmissionColor = UnityEngine.Shader.PropertyToID("_EmissionColor");
-        private static readonly int PropGlossiness = UnityEngine.Shader.PropertyToID("_Glossiness");
-        private static readonly int PropMetallic = UnityEngine.Shader.PropertyToID("_Metallic");
+        private static readonly int PropMainTex = Shader.PropertyToID("_MainTex");
+        private static readonly int PropBumpMap = Shader.PropertyToID("_BumpMap");
+        private static readonly int PropBumpScale = Shader.PropertyToID("_BumpScale");
+        private static readonly int PropEmissionMap = Shader.PropertyToID("_EmissionMap");
+        private static readonly int PropEmissiveTex = Shader.PropertyToID("_EmissiveTex");
+        private static readonly int PropEmissionColor = Shader.PropertyToID("_EmissionColor");
+        private static readonly int PropGlossiness = Shader.PropertyToID("_Glossiness");
+        private static readonly int PropMetallic = Shader.PropertyToID("_Metallic");
 
         /// <summary>
         /// Creates and initializes, or returns, the shared trophy material.
         /// </summary>
-        public static UnityEngine.Material GetTrophyMaterial(UnityEngine.GameObject template = null)
+        public static Material GetTrophyMaterial(GameObject template = null)
         {
             // Later calls return the cached material as it is, so a template passed after the
             // first call has no effect.
@@ -38,9 +36,9 @@ namespace TheHeadlessWanderer.Visuals
             // some of the three files present.
             _trophyMaterial = MaterialHelper.CreateCustomMaterial("mat_wanderer_trophy", template, true);
 
-            UnityEngine.Texture2D tAlbedo = TextureLoader.LoadTexture("trophy_albedo", false);
-            UnityEngine.Texture2D tNormal = TextureLoader.LoadTexture("trophy_normal", true);
-            UnityEngine.Texture2D tGlow = TextureLoader.LoadTexture("trophy_glow", false);
+            Texture2D tAlbedo = TextureLoader.LoadTexture("trophy_albedo", false);
+            Texture2D tNormal = TextureLoader.LoadTexture("trophy_normal", true);
+            Texture2D tGlow = TextureLoader.LoadTexture("trophy_glow", false);
 
             if (tAlbedo != null) _trophyMaterial.SetTexture(PropMainTex, tAlbedo);
             if (tNormal != null)
@@ -58,7 +56,7 @@ namespace TheHeadlessWanderer.Visuals
                 // The glow goes into both emission slots so either property name the shader reads
                 // will find it.
                 _trophyMaterial.SetTexture(PropEmissiveTex, tGlow);
-                _trophyMaterial.SetColor(PropEmissionColor, new UnityEngine.Color(1.0f, 0.45f, 0.05f));
+                _trophyMaterial.SetColor(PropEmissionColor, new Color(1.0f, 0.45f, 0.05f));
                 _trophyMaterial.EnableKeyword("_EMISSION");
             }
 
@@ -84,22 +82,22 @@ namespace TheHeadlessWanderer.Visuals
         /// <summary>
         /// Instantiates and assembles the visual mesh of the Wanderer's Pumpkin Head trophy.
         /// </summary>
-        public static UnityEngine.GameObject CreateTrophyVisualInstance(float scale = 0.9f, UnityEngine.GameObject template = null)
+        public static GameObject CreateTrophyVisualInstance(float scale = 0.9f, GameObject template = null)
         {
-            UnityEngine.GameObject visualObj = new UnityEngine.GameObject("WandererTrophy_Visual");
+            GameObject visualObj = new GameObject("WandererTrophy_Visual");
 
             // 1. Create Pumpkin head custom mesh
-            UnityEngine.Mesh pumpkinMesh = MeshLoader.LoadObjMesh("pumpkin_trophy");
-            UnityEngine.MeshFilter mf = visualObj.AddComponent<UnityEngine.MeshFilter>();
+            Mesh pumpkinMesh = MeshLoader.LoadObjMesh("pumpkin_trophy");
+            MeshFilter mf = visualObj.AddComponent<MeshFilter>();
             mf.sharedMesh = pumpkinMesh;
 
-            UnityEngine.MeshRenderer mr = visualObj.AddComponent<UnityEngine.MeshRenderer>();
+            MeshRenderer mr = visualObj.AddComponent<MeshRenderer>();
             mr.sharedMaterial = GetTrophyMaterial(template);
             mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
             mr.receiveShadows = true;
 
             // The default scale of 0.9 gives a uniform localScale of (0.9, 0.9, 0.9).
-            visualObj.transform.localScale = UnityEngine.Vector3.one * scale;
+            visualObj.transform.localScale = Vector3.one * scale;
 
             return visualObj;
         }

@@ -65,7 +65,6 @@ namespace TheHeadlessWanderer.Visuals
             return _cachedPieceShader;
         }
 
-
         /// <summary>
         /// Searches in this order: materials in use, loaded shader assets, then renderers on
         /// ObjectDB item prefabs, and finally Shader.Find. The first match wins and is cached. The
@@ -74,8 +73,6 @@ namespace TheHeadlessWanderer.Visuals
         public static Shader GetValheimShader()
         {
             if (_cachedShader != null) return _cachedShader;
-
-
 
             // Locate loaded Valheim Shader instances dynamically
             try

@@ -60,9 +60,9 @@ namespace TheHeadlessWanderer.Visuals
         public static GameObject CreatePumpkinVisualInstance(bool isMonster = false, GameObject template = null)
         {
             GameObject visualObj = new GameObject("PumpkinHelmet_Visual");
-		    // Falls back to the helmet model if the trophy model is missing. If both are missing,
-		    // the filter gets a null mesh and nothing is drawn.
-		    Mesh mesh = MeshLoader.LoadObjMesh("pumpkin_trophy", true) ?? MeshLoader.LoadObjMesh("pumpkin_helmet", true);
+            // Falls back to the helmet model if the trophy model is missing. If both are missing,
+            // the filter gets a null mesh and nothing is drawn.
+            Mesh mesh = MeshLoader.LoadObjMesh("pumpkin_trophy", true) ?? MeshLoader.LoadObjMesh("pumpkin_helmet", true);
             MeshFilter filter = visualObj.AddComponent<MeshFilter>();
             filter.sharedMesh = mesh;
 
@@ -71,7 +71,6 @@ namespace TheHeadlessWanderer.Visuals
             renderer.sharedMaterial = TrophyVisuals.GetTrophyMaterial(template);
             renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
             renderer.receiveShadows = true;
-
 
             // Add dynamic light source if enabled in configurations
             if (ModConfig.PumpkinHelmetLight.Value)

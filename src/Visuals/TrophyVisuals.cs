@@ -86,7 +86,7 @@ namespace TheHeadlessWanderer.Visuals
         {
             GameObject visualObj = new GameObject("WandererTrophy_Visual");
 
-            // 1. Create Pumpkin head custom mesh
+            // Create Pumpkin head custom mesh
             Mesh pumpkinMesh = MeshLoader.LoadObjMesh("pumpkin_trophy");
             MeshFilter mf = visualObj.AddComponent<MeshFilter>();
             mf.sharedMesh = pumpkinMesh;

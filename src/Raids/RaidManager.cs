@@ -69,7 +69,7 @@ namespace TheHeadlessWanderer.Raids
                 existing.m_spawn.Clear();
                 SpawnSystem.SpawnData spawnData = new SpawnSystem.SpawnData
                 {
-                    m_name = "HeadlessWanderer",
+                    m_name = HorsemannBossPrefab.PrefabName,
                     m_prefab = bossPrefab,
                     m_enabled = true,
                     m_biome = biomeMask,

@@ -244,7 +244,7 @@ public static class AltarPiecePrefab
         if (!netScene.m_prefabs.Contains(piecePrefab))
         {
             netScene.m_prefabs.Add(piecePrefab);
-            int hash = StringExtensionMethods.GetStableHashCode(piecePrefab.name);
+            int hash = piecePrefab.name.GetStableHashCode();
             netScene.m_namedPrefabs[hash] = piecePrefab;
         }
     }

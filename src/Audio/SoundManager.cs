@@ -214,7 +214,7 @@ public static class SoundManager
             td.m_timeout = Mathf.Max(3f, clip.length + 1.5f);
         }
 
-        int hash = StringExtensionMethods.GetStableHashCode(prefabName);
+        int hash = prefabName.GetStableHashCode();
         if (!netScene.m_prefabs.Contains(sfxObj))
             netScene.m_prefabs.Add(sfxObj);
         // Registered by stable hash so the prefab can be found by name on every client, the same

@@ -506,7 +506,7 @@ namespace TheHeadlessWanderer.Boss
                 // list covers lists where the effect is stored as "Burning" or "SE_Burning". If
                 // neither exists, the burn chance is zeroed rather than left at the source
                 // weapon's value.
-                StatusEffect burningEffect = ObjectDB.instance?.GetStatusEffect(StringExtensionMethods.GetStableHashCode("Burning")) ??
+                StatusEffect burningEffect = ObjectDB.instance?.GetStatusEffect("Burning".GetStableHashCode()) ??
                                              ObjectDB.instance?.m_StatusEffects?.Find(se => se != null && (se.name.Equals("Burning", System.StringComparison.OrdinalIgnoreCase) || se.name.Equals("SE_Burning", System.StringComparison.OrdinalIgnoreCase)));
                 if (burningEffect != null)
                 {
